@@ -66,7 +66,7 @@ namespace Eldatra.Basic.XsltArgument
 				//总循环，格式化tag的html
 				foreach(string t in tags)
 				{
-					newString += "<a href=\"" + Basic.Function.ObjectToString(Eldatra.Core.GetConfig["AppPath"]) + "Tag/" + System.Web.HttpContext.Current.Server.UrlEncode(t) + ".aspx\">" + System.Web.HttpContext.Current.Server.HtmlEncode(t) + "</a>" + newCut;
+					newString += "<a href=\"" + Basic.Function.ObjectToString(Eldatra.Basic.Core.GetConfig["AppPath"]) + "Tag/" + System.Web.HttpContext.Current.Server.UrlEncode(t) + ".aspx\">" + System.Web.HttpContext.Current.Server.HtmlEncode(t) + "</a>" + newCut;
 				}
 			}
 			if(newString.Length > 0 && newCut.Length > 0)

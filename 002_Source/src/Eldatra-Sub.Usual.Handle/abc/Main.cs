@@ -18,13 +18,13 @@ namespace Eldatra.Sub.Usual.Handle
 					sReturn = Comment.Display(lang, db);
 					break;
 				case "Article":
-					sReturn = Article.Display(lang, db);
+					sReturn = Class.Article.Display(lang, db);
 					break;
 				case "Board":
-					sReturn = Board.Display(lang, db);
+					sReturn = Class.Board.Display(lang, db);
 					break;
 				case "Fellow":
-					sReturn = Fellow.Display(lang, db);
+					sReturn = Class.Fellow.Display(lang, db);
 					break;
 			}
 

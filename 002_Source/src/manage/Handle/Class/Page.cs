@@ -3,6 +3,7 @@ using System.Data;
 using System.Collections;
 using System.Text.RegularExpressions;
 
+using Eldatra.Basic;
 using Eldatra.Basic.Provider;
 
 namespace Eldatra.Sub.Manage.Handle.Class

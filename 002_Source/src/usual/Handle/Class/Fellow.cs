@@ -1,4 +1,5 @@
 using System;
+using Eldatra.Basic;
 
 namespace Eldatra.Sub.Usual.Handle.Class
 {

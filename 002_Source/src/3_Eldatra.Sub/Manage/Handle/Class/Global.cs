@@ -44,7 +44,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
             string Job = Function.GET("Job");
 
             // 远程XML
-            string urlPath = "http://update.example/Service/Raldabex_Update_List.xml";
+            string urlPath = Function.ObjectToString(Core.GetConfig["UpdateURL"]);
 
             ArrayList arrLabel = new ArrayList();
             ArrayList arrInput = new ArrayList();

@@ -8,7 +8,7 @@ using Eldatra.Basic;
 using Eldatra.Basic.Provider;
 using Eldatra.Sub.Global.Control;
 
-namespace Eldatra.Sub.Manage.Handle.Class {
+namespace Eldatra.Sub.Manage.Handle {
 	public static class Theme {
 		/// <summary>
 		/// Handle.aspx?Class=Theme &

@@ -7,7 +7,7 @@ using System.Data;
 using Eldatra.Basic;
 using Eldatra.Basic.Provider;
 
-namespace Eldatra.Sub.Manage.Handle.Class
+namespace Eldatra.Sub.Manage.Handle
 {
     /// <summary>
     /// 附件管理模块 2009-04-25

@@ -3,7 +3,7 @@ using System.Web;
 using System.Collections;
 using Eldatra.Basic;
 using Eldatra.Basic.Provider;
-namespace Eldatra.Sub.Manage.Handle.Class
+namespace Eldatra.Sub.Manage.Handle
 {
     public static class Setting
     {
