@@ -48,6 +48,9 @@
     </html>
   </xsl:template>
 
+  <!-- 主体，由各页面模板定义 -->
+  <xsl:template name="Main"/>
+
   <!-- 侧栏：Global.GetXML 的各个列表 -->
   <xsl:template name="Side">
     <div class="Box"><h3>公告</h3><xsl:value-of select="$Setting/Affiche" disable-output-escaping="yes"/></div>

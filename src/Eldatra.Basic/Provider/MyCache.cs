@@ -28,7 +28,7 @@ namespace Eldatra.Basic.Provider
         /// <summary>移除键名匹配正则表达式的项</summary>
         public static void RemoveByPattern(string pattern)
         {
-            Regex regex = new Regex("^(" + pattern + ")$");
+            Regex regex = new Regex(pattern);
             foreach (string key in Keys())
             {
                 if (regex.IsMatch(key))

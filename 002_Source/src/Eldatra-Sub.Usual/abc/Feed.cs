@@ -90,12 +90,12 @@ namespace Eldatra.Sub.Usual
 				sWHERE += " AND " + Core.T_Comment + ".cmt_ArticleID = " + id.ToString();
 			}
 
-			DataRowCollection drc = MyCache.Get("Feed_Comments") as DataRowCollection;
+			DataRowCollection drc = MyCache.Get("Feed_Comments_" + label + "_" + id) as DataRowCollection;
 
 			if (drc == null)
 			{
 				drc = db.GetDS("SELECT * FROM [" + Core.T_Comment + "] LEFT JOIN [" + Core.T_Article + "] ON (" + Core.T_Comment + ".cmt_ArticleID = " + Core.T_Article + ".art_ID) WHERE (" + Core.T_Comment + ".cmt_Verify <> 0)" + sWHERE + " ORDER BY " + Core.T_Comment + ".cmt_Publish DESC", 0, 20, Core.T_Comment).Tables[Core.T_Comment].Rows;
-				MyCache.Insert("Feed_Comments", drc);
+				MyCache.Insert("Feed_Comments_" + label + "_" + id, drc);
 			}
 
 			foreach (DataRow dr in drc)

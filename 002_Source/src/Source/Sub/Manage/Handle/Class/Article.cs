@@ -129,9 +129,6 @@ namespace Eldatra.Sub.Manage.Handle.Class
                         }
                         sql = sql + "UPDATE [" + Core.T_Category + "] SET [cate_ArticleCount] = (SELECT COUNT(*) FROM [" + Core.T_Article + "] WHERE [art_CategoryID] = " + categoryID.ToString() + ") WHERE [cate_ID] = " + categoryID.ToString() + ";";
 
-                        TagOperate.Insert(tagNames, db);
-                        TagOperate.Count(articleTagNames, db);
-                        TagOperate.Count(tagNames, db);
 
                         foreach (string trackback in trackbackList.Split('\n'))
                         {
@@ -145,6 +142,9 @@ namespace Eldatra.Sub.Manage.Handle.Class
                         sql = sql + Core.GetStatisticsSQL;
 
                         db.ExecuteNonQuery(sql);
+                        TagOperate.Insert(tagNames, db);
+                        TagOperate.Count(articleTagNames, db);
+                        TagOperate.Count(tagNames, db);
 
                         resultXmlBody += XML.HandleBody(lang["SuccessArticleSave"].ToString(), listCode(lang, 0, string.Empty, 0, db));
                         #endregion
@@ -293,9 +293,11 @@ namespace Eldatra.Sub.Manage.Handle.Class
 
                         sql = sql + "DELETE FROM [" + Core.T_Comment + "] WHERE [cmt_ArticleID] IN (" + Function.HTMLEncode(check) + ");";
                         sql = sql + "DELETE FROM [" + Core.T_Article + "] WHERE [art_ID] IN (" + Function.HTMLEncode(check) + ");";
+                        sql = sql + "UPDATE [" + Core.T_Category + "] SET [cate_ArticleCount] = (SELECT COUNT(*) FROM [" + Core.T_Article + "] WHERE [art_CategoryID] = [cate_ID]);";
                         sql = sql + Core.GetStatisticsSQL;
 
                         int rows = db.ExecuteNonQuery(sql);
+                        TagOperate.Count(db);
 
                         resultXmlBody += XML.HandleBody(string.Format(lang["SuccessArticleDelete"].ToString(),rows), listCode(lang, cateID, key, page, db));
                     }
