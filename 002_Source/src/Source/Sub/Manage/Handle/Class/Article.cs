@@ -32,7 +32,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
 
             if (Function.GET("Job") != string.Empty)
             {
-                MyCache.RemoveByPattern("(Append_HotArticles|Append_Categorys|Feed_Articles|System_Statistics_(.*)|This_Article(.*))");
+                MyCache.RemoveByPattern("(Append_HotArticles|Append_Categorys|Append_Tags|This_Tags|Feed_Articles|System_Statistics_(.*)|This_Article(.*))");
             }
 
             return result;
