@@ -129,3 +129,83 @@ System.Theme = {
     Save: System.Post('Class=Theme&Mode=Set&Job=Post', ['sysSettingTheme']),
     Edit: function (file) { System.Get.Page('Theme', 'Edit', '&File=' + encodeURIComponent(file)); }
 };
+System.Category = {
+    Post: System.Post('Class=Category&Mode=List&Job=Post', ['sysCategoryItemCheckBox', 'sysCategoryName', 'sysCategoryLabel', 'sysCategorySorting', 'sysCategoryName_Add', 'sysCategoryLabel_Add', 'sysCategorySorting_Add']),
+    Delete: System.Post('Class=Category&Mode=List&Job=Delete', ['sysCategoryItemCheckBox']),
+    LotMove: System.Post('Class=Category&Mode=LotMove&Job=Post', ['sysCategoryFrom', 'sysCategoryTo'])
+};
+System.Tag = {
+    Post: System.Post('Class=Tag&Mode=List&Job=Post', ['sysTagItemCheckBox', 'sysTagName', 'sysTagName_Add']),
+    Delete: System.Post('Class=Tag&Mode=List&Job=Delete', ['sysTagItemCheckBox']),
+    SelectPage: function (page) { System.Get.Page('Tag', 'List', '&Page=' + page); }
+};
+System.Article = {
+    Post: System.Post('Class=Article&Mode=Post&Job=Post', ['sysArticleCategoryID', 'sysArticleTitle', 'sysArticleTags', 'sysArticleLabel', 'sysArticleContent', 'sysArticlePublish', 'sysArticleVerify', 'sysArticlePut', 'sysArticlePassword', 'sysArticleTrackbackList'], true),
+    Edit: function (id) { System.Get.Page('Article', 'Post', '&ID=' + id); },
+    SelectPage: function (categoryID, key, page) { System.Get.Page('Article', 'List', '&CategoryID=' + categoryID + '&Key=' + encodeURIComponent(key) + '&Page=' + page); },
+    Delete: System.Post('Class=Article&Mode=List&Job=Delete', ['sysArticleItemCheckBox']),
+    Verify: System.Post('Class=Article&Mode=List&Job=Verify&State=1', ['sysArticleItemCheckBox']),
+    /* 输入标签时提示已有标签 */
+    TagsSelectStart: function () {
+        var input = document.getElementById('sysArticleTags');
+        input.oninput = function () {
+            System.Request('Class=Article&Mode=SelectTags', { sysTag: input.value.split(',').pop() }, 'sysArticleTagsCue');
+        };
+    },
+    TagsSelectEnd: function () {
+        setTimeout(function () { document.getElementById('sysArticleTagsCue').innerHTML = ''; }, 300);
+    },
+    TagsSelectInsert: function (tag) {
+        var input = document.getElementById('sysArticleTags'), tags = input.value.split(',');
+        tags[tags.length - 1] = tag;
+        input.value = tags.join(',');
+    }
+};
+System.Comment = {
+    Reply: function (id) { System.Get.Page('Comment', 'Reply', '&ID=' + id); },
+    ReplyPost: System.Post('Class=Comment&Mode=Reply&Job=Post', ['sysCommentReply', 'sysCommentVerify', 'sysCommentToMail'], true),
+    Delete: System.Post('Class=Comment&Mode=List&Job=Delete', ['sysCommentItemCheckBox']),
+    SelectPage: function (page) { System.Get.Page('Comment', 'List', '&Page=' + page); }
+};
+System.Page = {
+    Post: System.Post('Class=Page&Mode=Post&Job=Post', ['sysPageTitle', 'sysPageLabel', 'sysPageContent', 'sysPageSorting', 'sysPageIsNav', 'sysPageVerify'], true),
+    Edit: function (id) { System.Get.Page('Page', 'Post', '&ID=' + id); },
+    Delete: System.Post('Class=Page&Mode=List&Job=Delete', ['sysPageItemCheckBox']),
+    SelectPage: function (page) { System.Get.Page('Page', 'List', '&Page=' + page); }
+};
+System.User = {
+    Post: System.Post('Class=User&Mode=Post&Job=Post', ['sysUserUID', 'sysUserPWD', 'sysUserName', 'sysUserVerify'], true),
+    Edit: function (id) { System.Get.Page('User', 'Post', '&ID=' + id); },
+    Delete: System.Post('Class=User&Mode=List&Job=Delete', ['sysUserItemCheckBox']),
+    SelectPage: function (page) { System.Get.Page('User', 'List', '&Page=' + page); }
+};
+System.Fellow = {
+    Post: System.Post('Class=Fellow&Mode=Post&Job=Post', ['sysFellowName', 'sysFellowURL', 'sysFellowExplain', 'sysFellowStyle', 'sysFellowSorting', 'sysFellowIsIndex', 'sysFellowVerify'], true),
+    Edit: function (id) { System.Get.Page('Fellow', 'Post', '&ID=' + id); },
+    Delete: System.Post('Class=Fellow&Mode=List&Job=Delete', ['sysFellowItemCheckBox']),
+    SelectPage: function (page) { System.Get.Page('Fellow', 'List', '&Page=' + page); }
+};
+System.Attach = {
+    Delete: System.Post('Class=Attach&Mode=List&Job=Delete', ['sysAttachItemCheckBox']),
+    SelectPage: function (page) { System.Get.Page('Attach', 'List', '&Page=' + page); }
+};
+System.Album = {
+    This: function (id) { System.Get.Page('Photo', 'List', '&AlbumID=' + id); },
+    Edit: function (id) { System.Get.Page('Photo', 'Album', '&ID=' + id); },
+    Post: System.Post('Class=Photo&Mode=Album&Job=Post', ['sysAlbumName', 'sysAlbumIntro', 'sysAlbumSorting', 'sysAlbumVerify'], true),
+    Lock: function (id, state) { System.Get.Page('Photo', 'List', '&Job=AlbumLock&ID=' + id + '&LockState=' + state); },
+    Delete: function (id) { System.Get.Page('Photo', 'List', '&Job=AlbumDelete&ID=' + id); }
+};
+System.Photo = {
+    ToCover: function (id, albumID) { System.Get.Page('Photo', 'List', '&Job=PhotoToCover&ID=' + id + '&AlbumID=' + albumID); },
+    Edit: function (id) { System.Get.Page('Photo', 'Edit', '&ID=' + id); },
+    Post: System.Post('Class=Photo&Mode=Edit&Job=Post', ['sysPhotoName', 'sysPhotoIntro', 'sysPhotoVerify'], true),
+    Delete: function (albumID, ids) { System.Request('Class=Photo&Mode=List&Job=PhotoDelete&AlbumID=' + albumID, { sysPhotoItemCheckBox: ids }); },
+    SelectPage: function (albumID, page) { System.Get.Page('Photo', 'List', '&AlbumID=' + albumID + '&Page=' + page); }
+};
+System.Board = {
+    Reply: function (id) { System.Get.Page('Board', 'Reply', '&ID=' + id); },
+    ReplyPost: System.Post('Class=Board&Mode=Reply&Job=Post', ['sysBoardReply', 'sysBoardVerify', 'sysBoardToMail'], true),
+    Delete: System.Post('Class=Board&Mode=List&Job=Delete', ['sysBoardItemCheckBox']),
+    SelectPage: function (page) { System.Get.Page('Board', 'List', '&Page=' + page); }
+};
