@@ -16,8 +16,7 @@ public sealed class SiteFixture : IDisposable
 
     public SiteFixture()
     {
-        Root = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(Root, "Raldabex.csproj"))) Root = Path.GetDirectoryName(Root);
+        Root = FindRoot();
         Run("dotnet", "build Raldabex.csproj -c Release");
         SiteDir = Path.Combine(Path.GetTempPath(), "raldabex-" + Guid.NewGuid().ToString("N"));
         Copy(Path.Combine(Root, "Site"), SiteDir);
@@ -41,6 +40,14 @@ public sealed class SiteFixture : IDisposable
         }
         Admin = new Browser(BaseUrl);
         Admin.Login("admin", "admin");
+    }
+
+    /// <summary>仓库根目录（有 Raldabex.csproj 的目录）</summary>
+    public static string FindRoot()
+    {
+        string root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "Raldabex.csproj"))) root = Path.GetDirectoryName(root);
+        return root;
     }
 
     public static int FreePort()
