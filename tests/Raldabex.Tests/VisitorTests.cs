@@ -13,7 +13,7 @@ public class VisitorTests
 
     private Browser Visitor() => new Browser(site.BaseUrl);
 
-    private static string Main(string page) => page.Substring(page.IndexOf("<div id=\"Main\">")).Split("<div id=\"Side\">")[0];
+    private static string MainPart(string page) => page.Substring(page.IndexOf("<div id=\"Main\">")).Split("<div id=\"Side\">")[0];
 
     [Fact]
     public void HomeListsNewestVerifiedArticlesPinnedFirstInPagesWithSidebar()
@@ -25,15 +25,15 @@ public class VisitorTests
         admin.Article(category, newer, tags: tag);
         admin.Article(category, draft, verify: "0");
         string home = Visitor().Get("/");
-        Assert.True(Main(home).IndexOf(pinned) < Main(home).IndexOf(newer));
+        Assert.True(MainPart(home).IndexOf(pinned) < MainPart(home).IndexOf(newer));
         Assert.DoesNotContain(draft, home);
         Assert.Contains(tag, home.Split("id=\"SideTags\"")[1]);
         Assert.Contains("分类：", home);
         Assert.Equal("参数已保存。", admin.SaveParameters(("ArticleNum", "1")));
         try
         {
-            Assert.Contains(pinned, Main(Visitor().Get("/Category/0/1.aspx")));
-            Assert.Contains(newer, Main(Visitor().Get("/Category/0/2.aspx")));
+            Assert.Contains(pinned, MainPart(Visitor().Get("/Category/0/1.aspx")));
+            Assert.Contains(newer, MainPart(Visitor().Get("/Category/0/2.aspx")));
         }
         finally { admin.SaveParameters(); }
     }
@@ -48,7 +48,7 @@ public class VisitorTests
         admin.Article(other, theirs);
         foreach (string url in new[] { $"/Category/{label}/1.aspx", $"/Category/{category}/1.aspx" })
         {
-            string page = Main(Visitor().Get(url));
+            string page = MainPart(Visitor().Get(url));
             Assert.Contains(mine, page);
             Assert.DoesNotContain(theirs, page);
         }
@@ -60,8 +60,8 @@ public class VisitorTests
         string word = Data.Unique("词");
         string byContent = Data.Unique("标题");
         admin.Article(admin.Category(Data.Unique("分类")), byContent, "<p>正文含有" + word + "</p>");
-        Assert.Contains(byContent, Main(Visitor().Get("/Search/" + Uri.EscapeDataString(word) + "/1.aspx")));
-        Assert.DoesNotContain(byContent, Main(Visitor().Get("/Search/" + Uri.EscapeDataString(Data.Unique("无")) + "/1.aspx")));
+        Assert.Contains(byContent, MainPart(Visitor().Get("/Search/" + Uri.EscapeDataString(word) + "/1.aspx")));
+        Assert.DoesNotContain(byContent, MainPart(Visitor().Get("/Search/" + Uri.EscapeDataString(Data.Unique("无")) + "/1.aspx")));
     }
 
     [Fact]
@@ -71,9 +71,9 @@ public class VisitorTests
         string title = Data.Unique("有标签");
         admin.Article(admin.Category(Data.Unique("分类")), title, tags: tag + ",其他");
         string link = "/Tag/" + WebUtility.UrlEncode(tag) + ".aspx";
-        Assert.Contains(title, Main(Visitor().Get(link)));
-        Assert.Contains(title, Main(Visitor().Get("/Tag/" + Uri.EscapeDataString(tag) + "/1.aspx")));
-        Assert.Contains("href=\"" + link.ToLower() + "\"", Main(Visitor().Get("/Category/0/1.aspx")).ToLower());
+        Assert.Contains(title, MainPart(Visitor().Get(link)));
+        Assert.Contains(title, MainPart(Visitor().Get("/Tag/" + Uri.EscapeDataString(tag) + "/1.aspx")));
+        Assert.Contains("href=\"" + link.ToLower() + "\"", MainPart(Visitor().Get("/Category/0/1.aspx")).ToLower());
     }
 
     [Fact]
@@ -82,10 +82,10 @@ public class VisitorTests
         string title = Data.Unique("文章");
         int id = admin.Article(admin.Category(Data.Unique("分类")), title, "<p>第一段</p><!--more--><p>第二段</p>");
         string label = admin.Handle("Class=Article&Mode=Post&ID=" + id).Content.Split("id=\"sysArticleLabel\" name=\"sysArticleLabel\" value=\"")[1].Split('"')[0];
-        string byLabel = Main(Visitor().Get($"/Article/{label}.aspx"));
+        string byLabel = MainPart(Visitor().Get($"/Article/{label}.aspx"));
         Assert.Contains("<p>第二段</p>", byLabel);
         Assert.Contains("阅读 1", byLabel);
-        Assert.Contains("阅读 2", Main(Visitor().Get($"/Article/{id}.aspx")));
+        Assert.Contains("阅读 2", MainPart(Visitor().Get($"/Article/{id}.aspx")));
         Assert.Equal("参数已保存。", admin.SaveParameters(("CommentNum", "1")));
         try
         {
@@ -183,7 +183,7 @@ public class VisitorTests
         Assert.Equal("页面已保存。", answer.Message);
         string nav = Visitor().Get("/").Split("id=\"Nav\"")[1].Split("</ul>")[0];
         Assert.Contains($"href=\"/Default.aspx?Go=Page&amp;Label={label}\">{title}</a>", nav);
-        Assert.Contains("<p>页面正文</p>", Main(Visitor().Get("/Default.aspx?Go=Page&Label=" + label)));
+        Assert.Contains("<p>页面正文</p>", MainPart(Visitor().Get("/Default.aspx?Go=Page&Label=" + label)));
     }
 
     [Fact]
@@ -193,7 +193,7 @@ public class VisitorTests
         Assert.Equal("链接已保存。", admin.Handle("Class=Fellow&Mode=Post&ID=0&Job=Post", ("sysFellowName", name), ("sysFellowURL", "http://link.example.com"),
             ("sysFellowExplain", "说明"), ("sysFellowStyle", ""), ("sysFellowSorting", "1"), ("sysFellowIsIndex", "1"), ("sysFellowVerify", "1")).Message);
         var visitor = Visitor();
-        Assert.Contains("http://link.example.com", Main(visitor.Get("/Default.aspx?Go=Fellow")));
+        Assert.Contains("http://link.example.com", MainPart(visitor.Get("/Default.aspx?Go=Fellow")));
         string asked = Data.Unique("申请");
         (string, string)[] Ask(string n) => new[] { ("sysFellowName", n), ("sysFellowURL", "http://asked.example.com"), ("sysFellowExplain", "") };
         Assert.Equal("链接申请已提交，审核后显示。", visitor.Usual("Class=Fellow&Mode=Add", Ask(asked)).Message);
