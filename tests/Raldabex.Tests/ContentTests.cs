@@ -84,7 +84,7 @@ public class ContentTests
         Assert.Contains("<p>改过的内容</p>", Visitor().Get($"/Article/{label}.aspx"));
         Assert.StartsWith("已删除", admin.Handle("Class=Article&Mode=List&Job=Delete", ("sysArticleItemCheckBox", id.ToString())).Message);
         Assert.Equal("0", Count(second));
-        Assert.Equal("", TagCount(tag) == "0" ? "" : TagCount(tag));
+        Assert.Equal("0", TagCount(tag));
         Assert.DoesNotContain(title, admin.Handle("Class=Article&Mode=List").Content);
     }
 

@@ -129,7 +129,6 @@ namespace Eldatra.Sub.Manage.Handle.Class
                         }
                         sql = sql + "UPDATE [" + Core.T_Category + "] SET [cate_ArticleCount] = (SELECT COUNT(*) FROM [" + Core.T_Article + "] WHERE [art_CategoryID] = " + categoryID.ToString() + ") WHERE [cate_ID] = " + categoryID.ToString() + ";";
 
-
                         foreach (string trackback in trackbackList.Split('\n'))
                         {
                             if (trackback != string.Empty)
