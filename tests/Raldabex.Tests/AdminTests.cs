@@ -55,8 +55,7 @@ public class AdminTests
             ("sysSettingMailPort", "2525"), ("sysSettingMailUID", ""), ("sysSettingMailPWD", "")).Message);
         Assert.Contains("id=\"sysSettingMailPort\" name=\"sysSettingMailPort\" value=\"2525\"", admin.Handle("Class=Setting&Mode=Mail").Content);
 
-        Assert.Equal("参数已保存。", admin.Handle("Class=Setting&Mode=Plus&Job=Post", ("sysSettingPlusPhotoSwitch", "0"), ("sysSettingPlusPhotoNum", "12"),
-            ("sysSettingPlusBoardSwitch", "0"), ("sysSettingPlusBoardNum", "10"), ("sysSettingPlusPhotoAutoVerify", "1"), ("sysSettingPlusBoardAutoVerify", "1")).Message);
+        Assert.Equal("参数已保存。", admin.SavePlus("0", "0", "10"));
         try
         {
             var visitor = new Browser(site.BaseUrl);
@@ -66,8 +65,7 @@ public class AdminTests
         }
         finally
         {
-            admin.Handle("Class=Setting&Mode=Plus&Job=Post", ("sysSettingPlusPhotoSwitch", "1"), ("sysSettingPlusPhotoNum", "12"), ("sysSettingPlusBoardSwitch", "1"),
-                ("sysSettingPlusBoardNum", "10"), ("sysSettingPlusPhotoAutoVerify", "1"), ("sysSettingPlusBoardAutoVerify", "1"));
+            admin.SavePlus("1", "1", "10");
             admin.Handle("Class=Setting&Mode=Basic&Job=Post", Basic("Raldabex", "<p>欢迎</p>"));
         }
     }

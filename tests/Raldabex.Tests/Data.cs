@@ -51,6 +51,11 @@ public static class Data
         return admin.Handle("Class=Setting&Mode=Parameter&Job=Post", fields.Select(f => (f.Key, f.Value)).ToArray()).Message;
     }
 
+    /// <summary>保存扩展参数：相册与留言板开关、留言每页条数，其余为默认值</summary>
+    public static string SavePlus(this Browser admin, string photoSwitch = "1", string boardSwitch = "1", string boardNum = "10") =>
+        admin.Handle("Class=Setting&Mode=Plus&Job=Post", ("sysSettingPlusPhotoSwitch", photoSwitch), ("sysSettingPlusPhotoNum", "12"), ("sysSettingPlusBoardSwitch", boardSwitch),
+            ("sysSettingPlusBoardNum", boardNum), ("sysSettingPlusPhotoAutoVerify", "1"), ("sysSettingPlusBoardAutoVerify", "1")).Message;
+
     public static string SaveSpam(this Browser admin, string filter) => admin.Handle("Class=Setting&Mode=Spam&Job=Post", ("sysSettingFilter", filter)).Message;
 
     public static int Id(string html, string pattern)

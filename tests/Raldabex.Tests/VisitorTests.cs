@@ -227,8 +227,7 @@ public class VisitorTests
         Thread.Sleep(1100);
         Assert.Contains(second, Board(visitor, second).Content);
         Assert.Contains(first, visitor.Get("/Board.aspx"));
-        admin.Handle("Class=Setting&Mode=Plus&Job=Post", ("sysSettingPlusPhotoSwitch", "1"), ("sysSettingPlusPhotoNum", "12"), ("sysSettingPlusBoardSwitch", "1"),
-            ("sysSettingPlusBoardNum", "1"), ("sysSettingPlusPhotoAutoVerify", "1"), ("sysSettingPlusBoardAutoVerify", "1"));
+        admin.SavePlus("1", "1", "1");
         try
         {
             var page2 = visitor.Usual("Class=Board&Mode=List&Page=2");
@@ -237,8 +236,7 @@ public class VisitorTests
         }
         finally
         {
-            admin.Handle("Class=Setting&Mode=Plus&Job=Post", ("sysSettingPlusPhotoSwitch", "1"), ("sysSettingPlusPhotoNum", "12"), ("sysSettingPlusBoardSwitch", "1"),
-                ("sysSettingPlusBoardNum", "10"), ("sysSettingPlusPhotoAutoVerify", "1"), ("sysSettingPlusBoardAutoVerify", "1"));
+            admin.SavePlus("1", "1", "10");
         }
     }
 

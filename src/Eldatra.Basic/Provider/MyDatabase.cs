@@ -39,10 +39,6 @@ namespace Eldatra.Basic.Provider
                     adapter.Fill(ds, table);
                 }
             }
-            if (!ds.Tables.Contains(table))
-            {
-                ds.Tables.Add(table);
-            }
             return ds;
         }
 
