@@ -45,11 +45,17 @@ public class AdminTests
     [Fact]
     public void SettingsAreSavedReadBackAndInForce()
     {
+        int category = admin.Category(Data.Unique("分类"));
+        admin.Article(category, Data.Unique("第一篇"));
+        admin.Article(category, Data.Unique("第二篇"));
         Assert.Equal("设置已保存。", admin.Handle("Class=Setting&Mode=Basic&Job=Post", Basic("新的博客名", "<p>新的公告</p>")).Message);
         Assert.Contains("value=\"&lt;p&gt;新的公告&lt;/p&gt;\"", admin.Handle("Class=Setting&Mode=Basic").Content);
         string home = new Browser(site.BaseUrl).Get("/");
         Assert.Contains("<title>新的博客名</title>", home);
         Assert.Contains("<p>新的公告</p>", home);
+        Assert.Equal("参数已保存。", admin.SaveParameters(("ArticleNum", "1")));
+        try { Assert.Single(System.Text.RegularExpressions.Regex.Matches(new Browser(site.BaseUrl).Get("/"), "<div class=\"Article\">")); }
+        finally { admin.SaveParameters(); }
 
         Assert.Equal("邮件服务已保存。", admin.Handle("Class=Setting&Mode=Mail&Job=Post", ("sysSettingMailFrom", "me@blog.cn"), ("sysSettingMailHost", "127.0.0.1"),
             ("sysSettingMailPort", "2525"), ("sysSettingMailUID", ""), ("sysSettingMailPWD", "")).Message);

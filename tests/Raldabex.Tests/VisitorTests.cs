@@ -264,6 +264,7 @@ public class VisitorTests
     {
         int id = admin.Article(admin.Category(Data.Unique("分类")), Data.Unique("引用"));
         var sender = Visitor();
+        Assert.DoesNotContain("引用的摘要", sender.Get($"/Article/{id}.aspx"));
         Assert.Contains("<error>0</error>", Trackback(sender, id, "引用的摘要"));
         Assert.Contains("引用的摘要", sender.Get($"/Article/{id}.aspx"));
         Assert.Contains("<message>摘要不能为空。</message>", Trackback(sender, id, ""));

@@ -81,7 +81,10 @@ namespace Eldatra.Sub.Usual
 
                 //开始向数据库发送交互信号
                 if (error == String.Empty)
+                {
                     Comment.Insert(article, blogName, title, String.Empty, url, excerpt, 1, Function.IntParse(Config["AutoVerifyTrackback"]), db);
+                    MyCache.RemoveByPattern("(Append_Comments|Feed_Comments|This_Article_(.*)|System_Statistics_(.*)|This_Comments_(.*))");
+                }
             }
             else
             {

@@ -8,7 +8,7 @@ var System = {
             xhr.setRequestHeader('Content-Type', 'application/x-www-form-urlencoded; charset=utf-8');
         }
         xhr.onreadystatechange = function () {
-            if (xhr.readyState != 4) { return; }
+            if (xhr.readyState != 4 || xhr.status == 0) { return; }
             var message = '', content = xhr.responseText;
             if (/^\s*<\?xml/.test(content)) {
                 var doc = new DOMParser().parseFromString(content, 'text/xml');
@@ -16,8 +16,9 @@ var System = {
                 content = doc.getElementsByTagName('Content')[0].textContent;
             }
             System.MsgBox.Show(message);
-            if (content !== '' || target) {
-                document.getElementById(target || 'sysContent').innerHTML = content;
+            var box = document.getElementById(target || 'sysContent');
+            if (box && (content !== '' || target)) {
+                box.innerHTML = content;
             }
             if (done) { done(message, content); }
         };
@@ -26,6 +27,7 @@ var System = {
             data.push(name + '=' + encodeURIComponent(fields[name]));
         }
         xhr.send(fields ? data.join('&') : null);
+        return xhr;
     },
     /* 生成按位置把参数对应到字段名并提交的函数；withID 为真时第一个参数是编号 */
     Post: function (query, names, withID) {
@@ -149,11 +151,16 @@ System.Article = {
     TagsSelectStart: function () {
         var input = document.getElementById('sysArticleTags');
         input.oninput = function () {
-            System.Request('Class=Article&Mode=SelectTags', { sysTag: input.value.split(',').pop() }, 'sysArticleTagsCue');
+            /* 只显示最后一次请求的回答 */
+            if (System.Article.TagsXHR) { System.Article.TagsXHR.abort(); }
+            System.Article.TagsXHR = System.Request('Class=Article&Mode=SelectTags', { sysTag: input.value.split(',').pop() }, 'sysArticleTagsCue');
         };
     },
     TagsSelectEnd: function () {
-        setTimeout(function () { document.getElementById('sysArticleTagsCue').innerHTML = ''; }, 300);
+        setTimeout(function () {
+            var cue = document.getElementById('sysArticleTagsCue');
+            if (cue) { cue.innerHTML = ''; }
+        }, 300);
     },
     TagsSelectInsert: function (tag) {
         var input = document.getElementById('sysArticleTags'), tags = input.value.split(',');

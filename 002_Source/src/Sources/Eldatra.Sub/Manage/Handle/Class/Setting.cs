@@ -37,7 +37,7 @@ namespace Eldatra.Sub.Manage.Handle
             }
             if (Function.GET("Job") != string.Empty)
             {
-                MyCache.RemoveByPattern(@"(System_Setting_(.*)|System_Statistics_(.*))");
+                MyCache.RemoveByPattern(@"(System_Setting_(.*)|System_Statistics_(.*)|This_(.*)|Append_(.*))");
             }
             return xml;
         }
