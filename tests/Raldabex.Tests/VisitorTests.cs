@@ -32,8 +32,8 @@ public class VisitorTests
         Assert.Equal("参数已保存。", admin.SaveParameters(("ArticleNum", "1")));
         try
         {
-            Assert.Contains(pinned, MainPart(Visitor().Get("/Category/0/1.aspx")));
-            Assert.Contains(newer, MainPart(Visitor().Get("/Category/0/2.aspx")));
+            Assert.Contains(pinned, MainPart(Visitor().Get($"/Category/{category}/1.aspx")));
+            Assert.Contains(newer, MainPart(Visitor().Get($"/Category/{category}/2.aspx")));
         }
         finally { admin.SaveParameters(); }
     }
@@ -69,11 +69,12 @@ public class VisitorTests
     {
         string tag = Data.Unique("标签");
         string title = Data.Unique("有标签");
-        admin.Article(admin.Category(Data.Unique("分类")), title, tags: tag + ",其他");
+        int category = admin.Category(Data.Unique("分类"));
+        admin.Article(category, title, tags: tag + ",其他");
         string link = "/Tag/" + WebUtility.UrlEncode(tag) + ".aspx";
         Assert.Contains(title, MainPart(Visitor().Get(link)));
         Assert.Contains(title, MainPart(Visitor().Get("/Tag/" + Uri.EscapeDataString(tag) + "/1.aspx")));
-        Assert.Contains("href=\"" + link.ToLower() + "\"", MainPart(Visitor().Get("/Category/0/1.aspx")).ToLower());
+        Assert.Contains("href=\"" + link.ToLower() + "\"", MainPart(Visitor().Get($"/Category/{category}/1.aspx")).ToLower());
     }
 
     [Fact]
