@@ -46,6 +46,12 @@ namespace Eldatra.Basic
             return HttpContext.Current.Request.Form[name] ?? string.Empty;
         }
 
+        /// <summary>同名表单字段的全部值（每个一项，值中可以有逗号）</summary>
+        public static string[] POSTValues(string name)
+        {
+            return HttpContext.Current.Request.Form.GetValues(name) ?? new string[0];
+        }
+
         /// <summary>SQL 字符串转义</summary>
         public static string SQLiteEncode(string value)
         {
@@ -99,6 +105,14 @@ namespace Eldatra.Basic
         public static object SessionGet(string name)
         {
             return HttpContext.Current.Session[name];
+        }
+
+        /// <summary>核对验证码：会话中的验证码只能用一次，没有验证码时不通过</summary>
+        public static bool VerifyCodeCheck(string code)
+        {
+            string session = ObjectToString(SessionGet("Verifycode"));
+            HttpContext.Current.Session.Remove("Verifycode");
+            return session != string.Empty && ObjectToString(code).ToLower() == session;
         }
 
         /// <summary>后台分页链接，{P} 为页码</summary>
@@ -174,12 +188,14 @@ namespace Eldatra.Basic
                 message.IsBodyHtml = true;
                 message.BodyEncoding = Encoding.UTF8;
                 message.SubjectEncoding = Encoding.UTF8;
-                SmtpClient client = new SmtpClient(host, port > 0 ? port : 25);
-                if (uid != string.Empty)
+                using (SmtpClient client = new SmtpClient(host, port > 0 ? port : 25))
                 {
-                    client.Credentials = new NetworkCredential(uid, pwd);
+                    if (uid != string.Empty)
+                    {
+                        client.Credentials = new NetworkCredential(uid, pwd);
+                    }
+                    client.Send(message);
                 }
-                client.Send(message);
             }
         }
 
@@ -206,17 +222,21 @@ namespace Eldatra.Basic
             }
         }
 
-        /// <summary>解压 ZIP 文件到目录，覆盖同名文件</summary>
+        /// <summary>解压 ZIP 文件到目录，覆盖同名文件；有条目落在目录之外时停止并返回 false</summary>
         public static bool ZipSetFree(string zipPath, string folder)
         {
             try
             {
-                string root = HttpContext.Current.Server.MapPath(folder);
+                string root = Path.GetFullPath(HttpContext.Current.Server.MapPath(folder)).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 using (ZipArchive archive = ZipFile.OpenRead(HttpContext.Current.Server.MapPath(zipPath)))
                 {
                     foreach (ZipArchiveEntry entry in archive.Entries)
                     {
-                        string target = Path.Combine(root, entry.FullName);
+                        string target = Path.GetFullPath(Path.Combine(root, entry.FullName));
+                        if (!target.StartsWith(root))
+                        {
+                            return false;
+                        }
                         Directory.CreateDirectory(Path.GetDirectoryName(target));
                         if (entry.Name != string.Empty)
                         {

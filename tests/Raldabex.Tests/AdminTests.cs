@@ -19,6 +19,7 @@ public class AdminTests
         string frame = guest.Get("/Manage/Default.aspx");
         Assert.Contains("管理员登录", frame);
         Assert.Contains("System.Login(this.form.sysUserUID.value", frame);
+        Assert.DoesNotContain("System.Get.Page('Setting', 'Basic')", frame);
         Assert.Contains("管理员登录", guest.Get("/Manage/Handle.aspx?Class=Setting&Mode=Basic"));
         string panel = admin.Get("/Manage/Default.aspx");
         Assert.Contains("javascript:System.Get.Page('Setting', 'Basic');", panel);
@@ -30,10 +31,13 @@ public class AdminTests
     public void LoginRefusesWrongPasswordOrCodeAndLogsOut()
     {
         var user = new Browser(site.BaseUrl);
-        Assert.Equal("用户名或密码错误。", user.Handle("Class=Entry&Mode=Login&Job=Post", ("sysUserUID", "admin"), ("sysUserPWD", "bad"), ("sysVerifyCode", user.VerifyCode())).Message);
+        string code = user.VerifyCode();
+        Assert.Equal("用户名或密码错误。", user.Handle("Class=Entry&Mode=Login&Job=Post", ("sysUserUID", "admin"), ("sysUserPWD", "bad"), ("sysVerifyCode", code)).Message);
+        Assert.Equal("验证码错误。", user.Handle("Class=Entry&Mode=Login&Job=Post", ("sysUserUID", "admin"), ("sysUserPWD", "bad"), ("sysVerifyCode", code)).Message);
         user.VerifyCode();
         Assert.Equal("验证码错误。", user.Handle("Class=Entry&Mode=Login&Job=Post", ("sysUserUID", "admin"), ("sysUserPWD", "admin"), ("sysVerifyCode", "")).Message);
         user.Login("admin", "admin");
+        Assert.NotEqual("admin", user.Cookie("Manager_PWD"));
         Assert.Contains("系统状态", user.Get("/Manage/Default.aspx"));
         Assert.Equal("已退出。", user.Handle("Class=Entry&Mode=Exit").Message);
         Assert.Contains("管理员登录", user.Get("/Manage/Default.aspx"));

@@ -20,12 +20,14 @@ public class ContentTests
     [Fact]
     public void CategoriesAreAddedRenamedOrderedMovedAndDeleted()
     {
-        int from = admin.Category(Data.Unique("旧类")), to = admin.Category(Data.Unique("新类"));
+        string toName = Data.Unique("新类");
+        int from = admin.Category(Data.Unique("旧类")), to = admin.Category(toName);
         admin.Article(from, Data.Unique("要转移"));
         Assert.Equal("1", Count(from));
-        string rename = Data.Unique("改名"), label = Data.Unique("r");
+        string rename = Data.Unique("改名,"), label = Data.Unique("r");
         Assert.Equal("分类已保存。", admin.Handle("Class=Category&Mode=List&Job=Post", ("sysCategoryItemCheckBox", from.ToString()), ("sysCategoryName", rename),
-            ("sysCategoryLabel", label), ("sysCategorySorting", "-5"), ("sysCategoryName_Add", ""), ("sysCategoryLabel_Add", ""), ("sysCategorySorting_Add", "0")).Message);
+            ("sysCategoryLabel", label), ("sysCategorySorting", "-5"), ("sysCategoryItemCheckBox", to.ToString()), ("sysCategoryName", toName), ("sysCategoryLabel", ""),
+            ("sysCategorySorting", "0"), ("sysCategoryName_Add", ""), ("sysCategoryLabel_Add", ""), ("sysCategorySorting_Add", "0")).Message);
         Assert.Contains(rename, Regex.Match(Visitor().Get($"/Category/{label}/1.aspx"), "id=\"SideCategorys\"><h3>分类</h3><ul><li>(.*?)</li>").Groups[1].Value);
         Assert.Equal("分类标签名只能由字母、数字、下划线和连字符组成，不能全为数字，也不能重复。", admin.Handle("Class=Category&Mode=List&Job=Post",
             ("sysCategoryItemCheckBox", ""), ("sysCategoryName", ""), ("sysCategoryLabel", ""), ("sysCategorySorting", ""),
@@ -49,26 +51,29 @@ public class ContentTests
         string tag = Data.Unique("标"), renamed = Data.Unique("新标"), added = Data.Unique("加标");
         int category = admin.Category(Data.Unique("分类"));
         int id = admin.Article(category, Data.Unique("有标签的文章"), tags: tag + ",共同");
-        Assert.Equal("1", TagCount(tag));
+        int near = admin.Article(category, Data.Unique("相近标签的文章"), tags: "前" + tag + ",共同," + tag);
+        Assert.Equal("2", TagCount(tag));
         Assert.Equal("标签已保存。", admin.Handle("Class=Tag&Mode=List&Job=Post", ("sysTagItemCheckBox", tag), ("sysTagName", renamed), ("sysTagName_Add", added)).Message);
-        Assert.Equal("1", TagCount(renamed));
+        Assert.Equal("2", TagCount(renamed));
         Assert.Equal("0", TagCount(added));
         Assert.Contains(renamed + ",共同", admin.Handle("Class=Article&Mode=Post&ID=" + id).Content);
+        Assert.Contains($"value=\"前{tag},共同,{renamed}\"", admin.Handle("Class=Article&Mode=Post&ID=" + near).Content);
         Assert.Equal("标签已删除。", admin.Handle("Class=Tag&Mode=List&Job=Delete", ("sysTagItemCheckBox", renamed)).Message);
         Assert.Equal("", TagCount(renamed));
         Assert.Contains("value=\"共同\"", admin.Handle("Class=Article&Mode=Post&ID=" + id).Content);
+        Assert.Contains($"value=\"前{tag},共同\"", admin.Handle("Class=Article&Mode=Post&ID=" + near).Content);
     }
 
     [Fact]
     public void ArticlesAreWrittenEditedListedVerifiedAndDeletedWithCounts()
     {
         int first = admin.Category(Data.Unique("甲")), second = admin.Category(Data.Unique("乙"));
-        string title = Data.Unique("新文章"), tag = Data.Unique("文标");
+        string title = Data.Unique("新文章"), tag = Data.Unique("文'标");
         Assert.Equal("标题应为3到100个字符。", admin.SaveArticle(0, first, "短", "short-label", "x").Message);
         Assert.Equal("标签名只能由字母、数字、下划线和连字符组成，且不能全为数字。", admin.SaveArticle(0, first, title, "12345", "x").Message);
         Assert.Equal("请选择分类。", admin.SaveArticle(0, 0, title, Data.Unique("l"), "x").Message);
         int id = admin.Article(first, title, "<p>草稿内容</p>", tags: tag, verify: "0");
-        Assert.Contains($"System.Article.TagsSelectInsert('{tag}')", admin.Handle("Class=Article&Mode=SelectTags", ("sysTag", tag.Substring(0, 4))).Content);
+        Assert.Contains($"System.Article.TagsSelectInsert('{tag.Replace("'", "\\u0027")}')", admin.Handle("Class=Article&Mode=SelectTags", ("sysTag", tag.Substring(0, 4))).Content);
         Assert.Equal("1", Count(first));
         Assert.DoesNotContain(title, Visitor().Get("/"));
 
@@ -79,6 +84,7 @@ public class ContentTests
         Assert.Contains(title, admin.Handle($"Class=Article&Mode=List&CategoryID={second}").Content);
         Assert.DoesNotContain(title, admin.Handle($"Class=Article&Mode=List&CategoryID={first}").Content);
         Assert.Contains(title, admin.Handle("Class=Article&Mode=List&Key=" + Uri.EscapeDataString("改过的")).Content);
+        Assert.Contains("System.Article.SelectPage(0, 'C:\\\\', '1')", admin.Handle("Class=Article&Mode=List&Key=" + Uri.EscapeDataString("C:\\") + "&Page=2").Content);
 
         Assert.Equal("已审核 1 篇文章。", admin.Handle("Class=Article&Mode=List&Job=Verify&State=1", ("sysArticleItemCheckBox", id.ToString())).Message);
         Assert.Contains("<p>改过的内容</p>", Visitor().Get($"/Article/{label}.aspx"));

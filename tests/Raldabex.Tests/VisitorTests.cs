@@ -87,6 +87,10 @@ public class VisitorTests
         Assert.Contains("<p>第二段</p>", byLabel);
         Assert.Contains("阅读 1", byLabel);
         Assert.Contains("阅读 2", MainPart(Visitor().Get($"/Article/{id}.aspx")));
+        string unlabeled = Data.Unique("无标签名");
+        int other = admin.Article(admin.Category(Data.Unique("分类")), unlabeled);
+        admin.Handle("Class=Setting&Mode=Database&Job=SQL", ("sysDatabaseSQL", $"UPDATE [Raldabex_Article] SET [art_Label] = '' WHERE [art_ID] IN ({id}, {other})"));
+        Assert.Contains(unlabeled, MainPart(Visitor().Get($"/Article/{other}.aspx")));
         Assert.Equal("参数已保存。", admin.SaveParameters(("CommentNum", "1")));
         try
         {
@@ -172,6 +176,7 @@ public class VisitorTests
         Assert.Matches("^[A-Z0-9]{3}$", code);
         string wrong = code == "AAA" ? "BBB" : "AAA";
         Assert.Equal("验证码错误。", Comment(visitor, id, code: wrong).Message);
+        code = visitor.VerifyCode();
         Assert.Equal("", Comment(visitor, id, code: code.ToLower()).Message);
     }
 
@@ -185,6 +190,15 @@ public class VisitorTests
         string nav = Visitor().Get("/").Split("id=\"Nav\"")[1].Split("</ul>")[0];
         Assert.Contains($"href=\"/Default.aspx?Go=Page&amp;Label={label}\">{title}</a>", nav);
         Assert.Contains("<p>页面正文</p>", MainPart(Visitor().Get("/Default.aspx?Go=Page&Label=" + label)));
+        string other = Data.Unique("联系");
+        admin.Handle("Class=Page&Mode=Post&ID=0&Job=Post", ("sysPageTitle", other), ("sysPageLabel", Data.Unique("p")), ("sysPageContent", $"<p>{other}</p>"),
+            ("sysPageSorting", "2"), ("sysPageIsNav", "1"), ("sysPageVerify", "1"));
+        string pages = admin.Handle("Class=Page&Mode=List").Content;
+        int first = Data.Id(pages, "System\\.Page\\.Edit\\((\\d+)\\);\" title=\"" + title), second = Data.Id(pages, "System\\.Page\\.Edit\\((\\d+)\\);\" title=\"" + other);
+        admin.Handle("Class=Setting&Mode=Database&Job=SQL", ("sysDatabaseSQL", $"UPDATE [Raldabex_Page] SET [pg_Label] = '' WHERE [pg_ID] IN ({first}, {second})"));
+        admin.Handle("Class=Setting&Mode=Database&Job=CacheClear");
+        Assert.Contains($"href=\"/Default.aspx?Go=Page&amp;ID={second}\">{other}</a>", Visitor().Get("/"));
+        Assert.Contains($"<p>{other}</p>", MainPart(Visitor().Get("/Default.aspx?Go=Page&ID=" + second)));
     }
 
     [Fact]
@@ -213,9 +227,9 @@ public class VisitorTests
         Assert.Contains($"title=\"2 篇文章\">{tag}</a>", Visitor().Get("/Default.aspx?Go=Tag"));
     }
 
-    private static (string Message, string Content) Board(Browser visitor, string content, string mail = "g@b.cn") =>
+    private static (string Message, string Content) Board(Browser visitor, string content, string mail = "g@b.cn", string code = null) =>
         visitor.Usual("Class=Board&Mode=Post", ("sysBoardAuthor", "留言人"), ("sysBoardMail", mail), ("sysBoardURL", ""),
-            ("sysBoardContent", content), ("sysBoardVC", visitor.VerifyCode()));
+            ("sysBoardContent", content), ("sysBoardVC", code ?? visitor.VerifyCode()));
 
     [Fact]
     public void GuestbookTakesPostsWithRulesAndPages()
@@ -239,6 +253,13 @@ public class VisitorTests
         {
             admin.SavePlus("1", "1", "10");
         }
+        string code = visitor.VerifyCode();
+        Assert.Equal("", Board(visitor, Data.Unique("用一次验证码"), code: code).Message);
+        Assert.Equal("验证码错误。", Board(visitor, Data.Unique("再用验证码"), code: code).Message);
+        Assert.Equal("验证码错误。", Board(Visitor(), Data.Unique("没有验证码"), code: "").Message);
+        Assert.Equal("设置已保存。", admin.SaveSpam("广告词,"));
+        try { Assert.Equal("", Board(visitor, Data.Unique("正常留言")).Message); }
+        finally { admin.SaveSpam(""); }
     }
 
     [Fact]
@@ -282,6 +303,8 @@ public class VisitorTests
         string script = Visitor().Get($"/CallWizard.aspx?CategoryID={category}&Rows=5&Length=4");
         Assert.Contains("document.writeln(\"<li><a href='http://127.0.0.1:8080/Article/", script);
         Assert.Contains("'>调用向导...</a></li>\");", script);
+        admin.SaveArticle(0, category, "他说\"好\"<b>", Data.Unique("a"), "<p>内容</p>");
+        Assert.Contains("'>他说&quot;好&quot;&lt;b&gt;</a></li>\");", Visitor().Get($"/CallWizard.aspx?CategoryID={category}&Rows=5&Length=50"));
     }
 
     [Fact]

@@ -29,7 +29,7 @@
           <ul id="Nav">
             <li><a href="{$AppPath}">首页</a></li>
             <xsl:for-each select="$UI/Append.Pages/Item">
-              <li><a href="{$AppPath}Default.aspx?Go=Page&amp;Label={URL:Encode(Page.Label)}"><xsl:value-of select="Page.Title"/></a></li>
+              <li><a><xsl:attribute name="href"><xsl:value-of select="$AppPath"/>Default.aspx?Go=Page&amp;<xsl:choose><xsl:when test="Page.Label != ''">Label=<xsl:value-of select="URL:Encode(Page.Label)"/></xsl:when><xsl:otherwise>ID=<xsl:value-of select="Page.ID"/></xsl:otherwise></xsl:choose></xsl:attribute><xsl:value-of select="Page.Title"/></a></li>
             </xsl:for-each>
             <li><a href="{$AppPath}Default.aspx?Go=Tag">标签云</a></li>
             <xsl:if test="$Setting/PlusPhotoSwitch != '0'"><li><a href="{$AppPath}Default.aspx?Go=Photo">相册</a></li></xsl:if>

@@ -23,7 +23,7 @@ namespace Eldatra.Sub.Usual
             {
                 string title = string.Empty;
                 xml = "<This.Page>\n";
-                foreach (DataRow dr in db.GetDS("SELECT * FROM [" + Core.T_Page + "] WHERE ([pg_Label] = '" + Function.SQLiteEncode(label) + "' OR [pg_ID] = " + id + ") AND [pg_Verify] <> 0", 0, 1, Core.T_Page).Tables[Core.T_Page].Rows)
+                foreach (DataRow dr in db.GetDS("SELECT * FROM [" + Core.T_Page + "] WHERE (([pg_Label] <> '' AND [pg_Label] = '" + Function.SQLiteEncode(label) + "') OR [pg_ID] = " + id + ") AND [pg_Verify] <> 0", 0, 1, Core.T_Page).Tables[Core.T_Page].Rows)
                 {
                     title = dr["pg_Title"].ToString();
                     xml += "<Page.ID><![CDATA[" + dr["pg_ID"] + "]]></Page.ID>\n";

@@ -62,7 +62,7 @@ namespace Eldatra.Basic.XsltArgument
 			if(tagsList.Length > 0 && cutString.Length > 0)
 			{
 				//对tag字符串进行分割
-				string[] tags = tagsList.Split(cutString.ToCharArray());
+				string[] tags = tagsList.Split(new string[] { cutString }, StringSplitOptions.None);
 				//总循环，格式化tag的html
 				foreach(string t in tags)
 				{

@@ -38,7 +38,7 @@ namespace Eldatra.Basic.Provider
 
                         if (oXmlNodeKey != null)
                         {
-                            returnValue.Add(oXmlNodeKey.InnerText, oXmlNodeValue.InnerText);
+                            returnValue.Add(oXmlNodeKey.InnerText, oXmlNodeValue != null ? oXmlNodeValue.InnerText : string.Empty);
                         }
                     }
 

@@ -34,7 +34,7 @@ namespace Eldatra.Sub.Manage
                     oXML += "<Raldabex.UI>\n";
                     oXML += "<Global.Config>\n" + Core.GetConfigToXML + "</Global.Config>\n";
                     oXML += "<Global.Setting>\n" + Core.GetSettingToXML(db) + "</Global.Setting>\n";
-                    oXML += "<This.Menu>\n" + InitMenu(oLang) + "</This.Menu>\n";
+                    oXML += "<This.Menu>\n" + InitMenu(oLang, db) + "</This.Menu>\n";
                     oXML += "<This.Content><![CDATA[" + (CheckManager(db, Function.CookieGet("Manager_UID"), Function.CookieGet("Manager_PWD")) ? SystemState(oLang) : Handle.Class.Entry.Login(oLang, db)) + "]]></This.Content>\n";
                     oXML += "</Raldabex.UI>";
 
@@ -48,9 +48,9 @@ namespace Eldatra.Sub.Manage
         /// 拼合菜单。
         /// </summary>
         /// <returns>返回菜单XML</returns>
-        private static String InitMenu(MyLanguageHashtable lang)
+        private static String InitMenu(MyLanguageHashtable lang, MyDatabase db)
         {
-            Int32 isLogin = 1;
+            Int32 isLogin = CheckManager(db, Function.CookieGet("Manager_UID"), Function.CookieGet("Manager_PWD")) ? 1 : 0;
             String sXML = String.Empty;
 
             if (isLogin == 0)
@@ -220,11 +220,11 @@ namespace Eldatra.Sub.Manage
         /// </summary>
         /// <param name="db">数据库</param>
         /// <param name="userName">用户名</param>
-        /// <param name="password">密码</param>
+        /// <param name="password">密码的散列</param>
         /// <returns>满足条件返回 true，否则返回 false</returns>
         public static Boolean CheckManager(MyDatabase db, string userName, string password)
         {
-            if (Function.IntParse(db.ExecuteScalar(@"SELECT COUNT(*) FROM [" + Core.T_User + "] WHERE [usr_UID] = '" + Function.SQLiteEncode(userName) + "' AND [usr_PWD] = '" + Function.StringEncryption(password) + "' AND [usr_Verify] <> 0").ToString()) > 0)
+            if (Function.IntParse(db.ExecuteScalar(@"SELECT COUNT(*) FROM [" + Core.T_User + "] WHERE [usr_UID] = '" + Function.SQLiteEncode(userName) + "' AND [usr_PWD] = '" + Function.SQLiteEncode(password) + "' AND [usr_Verify] <> 0").ToString()) > 0)
                 return true;
 
             Handle.Class.Entry.Exit(oLang);

@@ -54,7 +54,7 @@ namespace Eldatra.Sub.Usual
                 {
                     foreach (String spam in Function.ObjectToString(Config["Filter"]).Split(','))
                     {
-                        if (excerpt.Contains(spam))
+                        if (spam != String.Empty && excerpt.Contains(spam))
                             error = error.Replace(lang["FailureFilter"].ToString(), String.Empty) + lang["FailureFilter"].ToString();
                     }
                 }

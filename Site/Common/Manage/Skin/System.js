@@ -1,6 +1,6 @@
 /* Raldabex 后台脚本：System 对象，函数名由 C# 写入后台页面 */
 var System = {
-    /* 请求 Handle.aspx：有字段时 POST；回答为 <Response> 时显示 Message，把 Content 放进 target（默认内容区），未登录时回答为登录页 HTML */
+    /* 请求 Handle.aspx：有字段时 POST（数组值提交为多个同名字段）；回答为 <Response> 时显示 Message，把 Content 放进 target（默认内容区），未登录时回答为登录页 HTML */
     Request: function (query, fields, target, done) {
         var xhr = new XMLHttpRequest();
         xhr.open(fields ? 'POST' : 'GET', 'Handle.aspx?' + query, true);
@@ -24,7 +24,7 @@ var System = {
         };
         var data = [];
         for (var name in fields) {
-            data.push(name + '=' + encodeURIComponent(fields[name]));
+            [].concat(fields[name]).forEach(function (value) { data.push(name + '=' + encodeURIComponent(value)); });
         }
         xhr.send(fields ? data.join('&') : null);
         return xhr;
@@ -45,17 +45,17 @@ var System = {
             System.Request('Class=' + className + '&Mode=' + mode + (query || ''));
         },
         CheckBoxValue: function (name) {
-            return System.Get.Values(name, true);
+            return System.Get.Values(name, true).join(',');
         },
         ListValue: function (name) {
-            return System.Get.Values(name, false);
+            return System.Get.Values(name, false).join(',');
         },
         Values: function (name, checkedOnly) {
             var items = document.getElementsByName(name), values = [];
             for (var i = 0; i < items.length; i++) {
                 if (!checkedOnly || items[i].checked) { values.push(items[i].value); }
             }
-            return values.join(',');
+            return values;
         },
         RadioValue: function (name) {
             return System.Get.CheckBoxValue(name);

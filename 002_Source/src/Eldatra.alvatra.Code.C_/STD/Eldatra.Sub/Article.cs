@@ -39,7 +39,7 @@ namespace Eldatra.Sub.Usual
 			string xml = string.Empty;
 
 			xml += "<This.Article>\n";
-			db.ExecuteNonQuery( "UPDATE [" + Core.T_Article + "] SET [art_Reader] = [art_Reader] + 1 WHERE [art_Label] = '" + Function.SQLiteEncode( label ) + "' OR [art_ID] = " + id + ";" );
+			db.ExecuteNonQuery( "UPDATE [" + Core.T_Article + "] SET [art_Reader] = [art_Reader] + 1 WHERE ([art_Label] <> '' AND [art_Label] = '" + Function.SQLiteEncode( label ) + "') OR [art_ID] = " + id + ";" );
 			DataRowCollection rows;
 			if ( MyCache.Get( "This_Article_" + label + "_" + id ) is DataRowCollection )
 			{
@@ -47,7 +47,7 @@ namespace Eldatra.Sub.Usual
 			}
 			else
 			{
-				rows = db.GetDS( "SELECT * FROM [" + Core.T_Article + "] LEFT JOIN [" + Core.T_Category + "] ON (" + Core.T_Article + ".art_CategoryID = " + Core.T_Category + ".cate_ID) WHERE (" + Core.T_Article + ".art_Label = '" + Function.SQLiteEncode( label ) + "' OR " + Core.T_Article + ".art_ID = " + id + ") AND " + Core.T_Article + ".art_Verify <> 0", 0, 1, Core.T_Article ).Tables[Core.T_Article].Rows;
+				rows = db.GetDS( "SELECT * FROM [" + Core.T_Article + "] LEFT JOIN [" + Core.T_Category + "] ON (" + Core.T_Article + ".art_CategoryID = " + Core.T_Category + ".cate_ID) WHERE ((" + Core.T_Article + ".art_Label <> '' AND " + Core.T_Article + ".art_Label = '" + Function.SQLiteEncode( label ) + "') OR " + Core.T_Article + ".art_ID = " + id + ") AND " + Core.T_Article + ".art_Verify <> 0", 0, 1, Core.T_Article ).Tables[Core.T_Article].Rows;
 				MyCache.Insert( "This_Article_" + label + "_" + id, rows );
 			}
 			string articleTitle = string.Empty;

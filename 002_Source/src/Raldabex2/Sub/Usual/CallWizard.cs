@@ -37,9 +37,9 @@ namespace Eldatra.Sub.Usual
             foreach (DataRow row in db.GetDS("SELECT * FROM [" + Core.T_Article + "]" + (categoryID > 0 ? " WHERE [art_CategoryID] = " + categoryID : string.Empty) +
                 " ORDER BY [art_Put] DESC, [art_Publish] DESC", 0, rows, Core.T_Article).Tables[Core.T_Article].Rows)
             {
-                resultString += "document.writeln(\"<li><a href='" + Function.ObjectToString(setting["URL"]) + "/Article/"
-                    + (row["art_Label"].ToString() != string.Empty ? row["art_Label"].ToString() : row["art_ID"].ToString()) + ".aspx'>"
-                    + Function.StringCut(row["art_Title"].ToString(), length, true) + "</a></li>\");\n";
+                resultString += "document.writeln(\"<li><a href='" + HttpUtility.JavaScriptStringEncode(Function.HTMLEncode(Function.ObjectToString(setting["URL"]) + "/Article/"
+                    + (row["art_Label"].ToString() != string.Empty ? row["art_Label"].ToString() : row["art_ID"].ToString()) + ".aspx")) + "'>"
+                    + HttpUtility.JavaScriptStringEncode(Function.HTMLEncode(Function.StringCut(row["art_Title"].ToString(), length, true))) + "</a></li>\");\n";
             }
             resultString += "document.writeln(\"</ul>\");\n";
             HttpContext.Current.Response.Write(resultString);

@@ -80,7 +80,7 @@ namespace Eldatra.Sub.Usual
                 Pages = db.ExecuteScalar("SELECT COUNT(*) FROM [" + Core.T_Photo + "] LEFT JOIN [" + Core.T_Album + "] ON (" + Core.T_Photo + ".pht_AlbumID = " + Core.T_Album + ".abm_ID)" + strWhere);
                 MyCache.Insert("This_Photos_Pages_" + id + "_" + pageNum, Pages);
             }
-            strResult += Function.GetPagesToXML(Function.IntParse(Pages), page, pageSize, appPath + "Photo/" + albumID + "/{P}.aspx");
+            strResult += Function.GetPagesToXML(Function.IntParse(Pages), page, pageSize, appPath + "Photo/" + id + "/{P}.aspx");
             strResult += "</Pages>\n";
 
             strResult += "</This.Photos>\n";

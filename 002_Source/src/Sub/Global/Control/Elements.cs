@@ -19,7 +19,7 @@ namespace Eldatra.Sub.Global.Control {
 			html = File.ReadAllText(HttpContext.Current.Server.MapPath(@"Common/Manage/Skin/Page.htm"));
 			html = Regex.Replace(html, @"<body>[.\s|^</body>]*</body>"
 				, @"<body>" + "\n" +
-					body
+					body.Replace("$", "$$")
 				+ "\n" + "</body>" + "\n");
 			return html;
 		}

@@ -91,7 +91,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
                 }
                 catch (Exception e)
                 {
-                    o = o + Elements.Script("alert(\"" + e.Message + "\");");
+                    o = o + Elements.Script("alert(\"" + ScriptString(e.Message) + "\");");
                 }
             }
             return Elements.NewPage(o);
@@ -184,7 +184,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
                 }
                 catch (Exception e)
                 {
-                    o = o + Elements.Script("alert(\"" + e.Message + "\");");
+                    o = o + Elements.Script("alert(\"" + ScriptString(e.Message) + "\");");
                 }
             }
             return Elements.NewPage(o);

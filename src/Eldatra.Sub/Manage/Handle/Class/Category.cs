@@ -36,10 +36,10 @@ namespace Eldatra.Sub.Manage.Handle.Class {
             switch (Function.GET("Job")) {
                 case "Post":
                     try {
-                        string[] _ids = Function.POST("sysCategoryItemCheckBox").Split(',');
-                        string[] _names = Function.POST("sysCategoryName").Split(',');
-                        string[] _labels = Function.POST("sysCategoryLabel").Split(',');
-                        string[] _sortings = Function.POST("sysCategorySorting").Split(',');
+                        string[] _ids = Function.POSTValues("sysCategoryItemCheckBox");
+                        string[] _names = Function.POSTValues("sysCategoryName");
+                        string[] _labels = Function.POSTValues("sysCategoryLabel");
+                        string[] _sortings = Function.POSTValues("sysCategorySorting");
                         string _nameAdd = Function.POST("sysCategoryName_Add");
                         string _labelAdd = Function.POST("sysCategoryLabel_Add");
                         string _error = string.Empty;
@@ -114,7 +114,7 @@ namespace Eldatra.Sub.Manage.Handle.Class {
                 + Elements.Input(@"text", @"sysCategoryLabel_Add", string.Empty, 20, 255, string.Empty)
                 + Elements.Input(@"text", @"sysCategorySorting_Add", "0", 5, 10, string.Empty) + lang["IntroCategory"].ToString());
             _value.Add(Elements.Button(string.Empty, string.Empty, lang["ButtonReverse"].ToString(), @"javascript:System.SelectAll(this.form);")
-                + Elements.Button(string.Empty, string.Empty, lang["ButtonSave"].ToString(), @"javascript:System.Category.Post(System.Get.ListValue('sysCategoryItemCheckBox'), System.Get.ListValue('sysCategoryName'), System.Get.ListValue('sysCategoryLabel'), System.Get.ListValue('sysCategorySorting'), this.form.sysCategoryName_Add.value, this.form.sysCategoryLabel_Add.value, this.form.sysCategorySorting_Add.value);")
+                + Elements.Button(string.Empty, string.Empty, lang["ButtonSave"].ToString(), @"javascript:System.Category.Post(System.Get.Values('sysCategoryItemCheckBox', false), System.Get.Values('sysCategoryName', false), System.Get.Values('sysCategoryLabel', false), System.Get.Values('sysCategorySorting', false), this.form.sysCategoryName_Add.value, this.form.sysCategoryLabel_Add.value, this.form.sysCategorySorting_Add.value);")
                 + Elements.Button(string.Empty, string.Empty, lang["ButtonDelete"].ToString(), @"javascript:System.Category.Delete(System.Get.CheckBoxValue('sysCategoryItemCheckBox'));")
                 + Elements.Button(string.Empty, @"reset", lang["ButtonReset"].ToString(), string.Empty));
             string result = Elements.Caption(lang["SetCategory"].ToString());

@@ -51,13 +51,13 @@ namespace Eldatra.Basic
                 DataSet ds = db.GetDS("SELECT * FROM [" + Core.T_Article + "] WHERE [art_Tags] = '" + Function.SQLiteEncode(tg) + "' OR [art_Tags] LIKE '" + Function.SQLiteEncode(tg) + ",%' OR [art_Tags] LIKE '%," + Function.SQLiteEncode(tg) + "' OR [art_Tags] LIKE '%," + Function.SQLiteEncode(tg) + ",%'", Core.T_Article);
                 foreach (DataRow ir in ds.Tables[Core.T_Article].Rows)
                 {
-                    if (ir["art_Tags"].ToString() == Function.SQLiteEncode(tg))
+                    if (ir["art_Tags"].ToString() == tg)
                     {
                         sqlStat += "UPDATE [" + Core.T_Article + "] SET [art_Tags] = '' WHERE [art_ID] = " + ir["art_ID"].ToString() + ";";
                     }
                     else
                     {
-                        sqlStat += "UPDATE [" + Core.T_Article + "] SET [art_Tags] = '" + Function.SQLiteEncode(ir["art_Tags"].ToString().Replace(tg + ",", "").Replace("," + tg, "")) + "' WHERE [art_ID] = " + ir["art_ID"].ToString() + ";";
+                        sqlStat += "UPDATE [" + Core.T_Article + "] SET [art_Tags] = '" + Function.SQLiteEncode(string.Join(",", Array.FindAll(ir["art_Tags"].ToString().Split(','), t => t != tg))) + "' WHERE [art_ID] = " + ir["art_ID"].ToString() + ";";
                     }
                 }
                 ds.Dispose();
@@ -81,13 +81,13 @@ namespace Eldatra.Basic
                     DataSet ds = db.GetDS("SELECT * FROM [" + Core.T_Article + "] WHERE [art_Tags] = '" + Function.SQLiteEncode(oldName) + "' OR [art_Tags] LIKE '" + Function.SQLiteEncode(oldName) + ",%' OR [art_Tags] LIKE '%," + Function.SQLiteEncode(oldName) + "' OR [art_Tags] LIKE '%," + Function.SQLiteEncode(oldName) + ",%'", Core.T_Article);
                     foreach (DataRow ir in ds.Tables[Core.T_Article].Rows)
                     {
-                        if (ir["art_Tags"].ToString() == Function.SQLiteEncode(oldName))
+                        if (ir["art_Tags"].ToString() == oldName)
                         {
                             sqlStat += "UPDATE [" + Core.T_Article + "] SET [art_Tags] = '" + Function.SQLiteEncode(newName) + "' WHERE [art_ID] = " + ir["art_ID"].ToString() + ";";
                         }
                         else
                         {
-                            sqlStat += "UPDATE [" + Core.T_Article + "] SET [art_Tags] = '" + Function.SQLiteEncode(ir["art_Tags"].ToString().Replace(oldName + ",", newName + ",").Replace("," + oldName, "," + newName)) + "' WHERE [art_ID] = " + ir["art_ID"].ToString() + ";";
+                            sqlStat += "UPDATE [" + Core.T_Article + "] SET [art_Tags] = '" + Function.SQLiteEncode(string.Join(",", Array.ConvertAll(ir["art_Tags"].ToString().Split(','), t => t == oldName ? newName : t))) + "' WHERE [art_ID] = " + ir["art_ID"].ToString() + ";";
                         }
                     }
                     ds.Dispose();

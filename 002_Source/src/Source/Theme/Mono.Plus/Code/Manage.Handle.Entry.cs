@@ -50,7 +50,7 @@ namespace Eldatra.Sub.Manage.Handle.Class {
                 string _post_error = string.Empty;
                 if (_post_pwd == string.Empty) { _post_error = lang["FailureManagePWDLength"].ToString(); }
                 if (_post_uid == string.Empty) { _post_error = lang["FailureManageUIDLength"].ToString(); }
-                if (_verifycode.ToLower() != Function.ObjectToString(Function.SessionGet(@"Verifycode"))) { _post_error = lang["FailureVerifyCode"].ToString(); }
+                if (!Function.VerifyCodeCheck(_verifycode)) { _post_error = lang["FailureVerifyCode"].ToString(); }
                 if (_post_error != string.Empty) {
                     result += Eldatra.Sub.Global.Control.XML.HandleBody(_post_error, string.Empty);
                 } else {
@@ -60,7 +60,7 @@ namespace Eldatra.Sub.Manage.Handle.Class {
                         _id = Function.IntParse(_r["usr_ID"]);
                         Function.CookieSet("Manager_ID", _r["usr_ID"].ToString());
                         Function.CookieSet("Manager_UID", _post_uid);
-                        Function.CookieSet("Manager_PWD", _post_pwd);
+                        Function.CookieSet("Manager_PWD", _r["usr_PWD"].ToString());
                         Function.CookieSet("Manager_Name", _r["usr_Name"].ToString());
                         Function.CookieSet("Manager_LastEnter", _r["usr_LastEnter"].ToString());
                         Function.CookieSet("Manager_LastIP", _r["usr_LastIP"].ToString());

@@ -92,14 +92,14 @@ namespace Eldatra.Sub.Usual.Handle.Class {
             string resultError = string.Empty;
             try {
                 if (Function.IntParse(settings["SwitchComment"]) != 0) {
-                    if (postCommentVC.ToLower() == Function.ObjectToString(Function.SessionGet("Verifycode"))) {
+                    if (Function.VerifyCodeCheck(postCommentVC)) {
                         if (postCommentContent.Length < 5 || postCommentContent.Length > 255) {
                             resultError = lang["FailureCommentContent"].ToString();
                         }
                         if (Function.ObjectToString(settings["Filter"]) != string.Empty) {
                             string[] _Filter = Function.ObjectToString(settings["Filter"]).Split(',');
                             foreach (string _f in _Filter) {
-                                if (postCommentContent.Contains(_f)) { resultError = lang["FailureFilter"].ToString(); }
+                                if (_f != string.Empty && postCommentContent.Contains(_f)) { resultError = lang["FailureFilter"].ToString(); }
                             }
                         }
                         if (postCommentURL != string.Empty && !System.Text.RegularExpressions.Regex.IsMatch(postCommentURL, Core.URLRegular)) {

@@ -111,7 +111,7 @@ namespace Eldatra.Sub.Manage.Handle {
 						body += Elements.NewPage(Elements.Script("alert(\"" + ((Hashtable)lang)["FailureThemeInstall"].ToString() + "\");"));
 					}
 				} catch (Exception ex) {
-					body += Elements.NewPage("<script>alert(\"" + ex.Message + "\");</script>");
+					body += Elements.NewPage("<script>alert(\"" + HttpUtility.JavaScriptStringEncode(ex.Message) + "\");</script>");
 				}
 			} else {
 				string theme = string.Empty;
@@ -140,7 +140,7 @@ namespace Eldatra.Sub.Manage.Handle {
 		/// <returns>body</returns>
 		private static string Edit(MyLanguageHashtable lang, MyDatabase db, string filePath) {
 			// Perfect
-			filePath = filePath.Replace("..\\", string.Empty).Replace("../", string.Empty);
+			filePath = ThemeFile(filePath.Replace("..\\", string.Empty).Replace("../", string.Empty));
 			// Main
 			string body = string.Empty;
 			if (Function.GET("Job") == "Post") {
@@ -150,10 +150,10 @@ namespace Eldatra.Sub.Manage.Handle {
 					string sysFileCode = Function.POST("sysFileCode");
 					string sysFilePath = Function.POST("sysFilePath");
 					sysFilePath = sysFilePath.Replace("..\\", string.Empty).Replace("../", string.Empty);
-					Function.FileWrite("Theme/" + Function.URLDecode(sysFilePath), sysFileCode, true);
+					Function.FileWrite("Theme/" + ThemeFile(Function.URLDecode(sysFilePath)), sysFileCode, true);
 					body += Elements.NewPage(Elements.Script("alert(\"" + ((Hashtable)lang)["SuccessSave"].ToString() + "\");"));
 				} catch (Exception ex) {
-					body += Elements.NewPage("<script>alert(\"" + ex.Message + "\");</script>");
+					body += Elements.NewPage("<script>alert(\"" + HttpUtility.JavaScriptStringEncode(ex.Message) + "\");</script>");
 				}
 			} else {
 				string theme = string.Empty;
@@ -166,7 +166,7 @@ namespace Eldatra.Sub.Manage.Handle {
 				if (filePath != string.Empty) {
 					names.Add(((Hashtable)lang)["File"].ToString());
 					controls.Add(Elements.Input("text", "sysFilePath", Function.URLEncode(filePath), 50, 255, "style=\"display:none;\"")
-						+ filePath);
+						+ Function.HTMLEncode(filePath));
 					names.Add(((Hashtable)lang)["Code"].ToString());
 					controls.Add(Elements.Textarea("sysFileCode", Function.HTMLEncode(Function.GetFileContent("Theme/" + filePath)), 80, 20, string.Empty));
 					names.Add(Elements.IFrame("sysHiddleSaveControlFrame"));
@@ -187,6 +187,15 @@ namespace Eldatra.Sub.Manage.Handle {
 				body += Global.Control.XML.HandleBody(string.Empty, xmlBody);
 			}
 			return body;
+		}
+		/// <summary>
+		/// ThemeFile: the path if it stays inside Theme/, else empty
+		/// </summary>
+		/// <param name="filePath">FilePath</param>
+		/// <returns>filePath</returns>
+		private static string ThemeFile(string filePath) {
+			string root = Path.GetFullPath(HttpContext.Current.Server.MapPath("Theme/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+			return Path.GetFullPath(Path.Combine(root, filePath.Replace('\\', '/'))).StartsWith(root) ? filePath : string.Empty;
 		}
 		/// <summary>
 		/// LotGetPath

@@ -69,7 +69,7 @@ namespace Eldatra.Sub.Manage.Handle
                         {
                             if (File.Exists(HttpContext.Current.Server.MapPath(row["att_Path"].ToString())))
                             {
-                                File.Delete(HttpContext.Current.Server.MapPath(row["att_Path"].ToString()));
+                                try { File.Delete(HttpContext.Current.Server.MapPath(row["att_Path"].ToString())); } catch { }
                             }
                             if (!File.Exists(HttpContext.Current.Server.MapPath(row["att_Path"].ToString())))
                             {

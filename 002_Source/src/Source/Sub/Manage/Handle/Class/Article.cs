@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Text.RegularExpressions;
 using System.Collections;
+using System.Web;
 using Eldatra.Basic;
 using Eldatra.Basic.Provider;
 using Eldatra.Sub.Global;
@@ -56,7 +57,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
             articleDataSet.Dispose();
             #endregion
 
-            string[] articleTagNames = Function.ObjectToString(article["art_Tags"]).Split(',');
+            string[] articleTagNames = HttpUtility.HtmlDecode(Function.ObjectToString(article["art_Tags"])).Split(',');
 
             string resultXmlBody = string.Empty;
 
@@ -231,7 +232,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
             {
                 foreach (DataRow dr in db.GetDS("SELECT * FROM [" + Core.T_Tag + "] WHERE [tag_Name] LIKE '%" + Function.SQLiteEncode(tag) + "%'", 0, 10, Core.T_Tag).Tables[Core.T_Tag].Rows)
                 {
-                    tagString = tagString + "<a href=\"#\" onclick=\"javascript:System.Article.TagsSelectInsert('" + dr["tag_Name"].ToString() + "');return false;\">" + dr["tag_Name"].ToString() + "</a>, ";
+                    tagString = tagString + "<a href=\"#\" onclick=\"javascript:System.Article.TagsSelectInsert('" + Function.HTMLEncode(HttpUtility.JavaScriptStringEncode(dr["tag_Name"].ToString())) + "');return false;\">" + Function.HTMLEncode(dr["tag_Name"].ToString()) + "</a>, ";
                 }
             }
             if (tagString.Length > 0) { tagString = tagString.Substring(0, tagString.Length - 2); }
@@ -295,7 +296,8 @@ namespace Eldatra.Sub.Manage.Handle.Class
                         sql = sql + "UPDATE [" + Core.T_Category + "] SET [cate_ArticleCount] = (SELECT COUNT(*) FROM [" + Core.T_Article + "] WHERE [art_CategoryID] = [cate_ID]);";
                         sql = sql + Core.GetStatisticsSQL;
 
-                        int rows = db.ExecuteNonQuery(sql);
+                        int rows = Function.IntParse(db.ExecuteScalar("SELECT COUNT(*) FROM [" + Core.T_Article + "] WHERE [art_ID] IN (" + check + ")"));
+                        db.ExecuteNonQuery(sql);
                         TagOperate.Count(db);
 
                         resultXmlBody += XML.HandleBody(string.Format(lang["SuccessArticleDelete"].ToString(),rows), listCode(lang, cateID, key, page, db));
@@ -392,7 +394,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
             formCode += Elements.Body(string.Empty, string.Empty, string.Empty, "post", formTitle, formContent, lang["ErrorArray"].ToString());
 
             #region 输出翻页列表
-            formCode += Function.GetPages(Function.IntParse(db.ExecuteScalar("SELECT COUNT(*) FROM [" + Core.T_Article + "]" + sqlWhere)), pageRealPage, articleList, "javascript:System.Article.SelectPage(" + cateID.ToString() + ", '" + key + "', '{P}');");
+            formCode += Function.GetPages(Function.IntParse(db.ExecuteScalar("SELECT COUNT(*) FROM [" + Core.T_Article + "]" + sqlWhere)), pageRealPage, articleList, "javascript:System.Article.SelectPage(" + cateID.ToString() + ", '" + Function.HTMLEncode(HttpUtility.JavaScriptStringEncode(key).Replace("%", "%25")) + "', '{P}');");
             #endregion
             #endregion
 

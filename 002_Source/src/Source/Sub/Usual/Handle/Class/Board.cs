@@ -40,14 +40,14 @@ namespace Eldatra.Sub.Usual.Handle.Class {
             // 检测
             try {
                 if (Function.IntParse(hashtableSetting["PlusBoardSwitch"]) != 0) {
-                    if (vc.ToLower() == Function.ObjectToString(Function.SessionGet("Verifycode"))) {
+                    if (Function.VerifyCodeCheck(vc)) {
                         if (content.Length < 5 || content.Length > 800) {
                             failure = lang["FailureBoardContent"].ToString();
                         }
                         if (Function.ObjectToString(hashtableSetting["Filter"]) != string.Empty) {
                             string[] filter = Function.ObjectToString(hashtableSetting["Filter"]).Split(',');
                             foreach (string item in filter) {
-                                if (content.Contains(item)) {
+                                if (item != string.Empty && content.Contains(item)) {
                                     failure = lang["FailureFilter"].ToString(); // 这里不需要显示具体把什么内容过滤了
                                 }
                             }
