@@ -227,13 +227,13 @@ namespace Eldatra.Basic
         {
             try
             {
-                string root = Path.GetFullPath(HttpContext.Current.Server.MapPath(folder)).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                string root = HttpContext.Current.Server.MapPath(folder);
                 using (ZipArchive archive = ZipFile.OpenRead(HttpContext.Current.Server.MapPath(zipPath)))
                 {
                     foreach (ZipArchiveEntry entry in archive.Entries)
                     {
-                        string target = Path.GetFullPath(Path.Combine(root, entry.FullName));
-                        if (!target.StartsWith(root))
+                        string target = Path.Combine(root, entry.FullName);
+                        if (!InFolder(folder, entry.FullName))
                         {
                             return false;
                         }
@@ -250,6 +250,13 @@ namespace Eldatra.Basic
             {
                 return false;
             }
+        }
+
+        /// <summary>相对路径是否仍在目录（相对网站根目录）之内</summary>
+        public static bool InFolder(string folder, string path)
+        {
+            string root = Path.GetFullPath(HttpContext.Current.Server.MapPath(folder)).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(Path.Combine(root, path)).StartsWith(root);
         }
 
         /// <summary>截取字符串</summary>

@@ -194,8 +194,7 @@ namespace Eldatra.Sub.Manage.Handle {
 		/// <param name="filePath">FilePath</param>
 		/// <returns>filePath</returns>
 		private static string ThemeFile(string filePath) {
-			string root = Path.GetFullPath(HttpContext.Current.Server.MapPath("Theme/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-			return Path.GetFullPath(Path.Combine(root, filePath.Replace('\\', '/'))).StartsWith(root) ? filePath : string.Empty;
+			return Function.InFolder("Theme/", filePath.Replace('\\', '/')) ? filePath : string.Empty;
 		}
 		/// <summary>
 		/// LotGetPath
