@@ -32,7 +32,7 @@ namespace Eldatra.Basic.XsltArgument
 			{
 				formatDate =  System.DateTime.Now.ToString(format);
 			}
-			return formatDate.ToString();
+			return formatDate;
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Data;
 using Eldatra.Basic;
 using Eldatra.Basic.Provider;
@@ -80,7 +79,7 @@ namespace Eldatra.Sub.Usual
 			xml += "</This.Article>\n";
 			xml += Global.GetComment( id, 0, go, db );
 			xml += "<This.Title><![CDATA[" + articleTitle + "]]></This.Title>\n";
-			Template tpl = new Template( "Theme/" + Function.ObjectToString( ( (Hashtable)go )["Theme"] ) + "/Article_View.xsl" );
+			Template tpl = new Template( "Theme/" + Function.ObjectToString( go["Theme"] ) + "/Article_View.xsl" );
 			tpl.Print( Global.GetXML( xml, db ), false );
 		}
 
@@ -91,7 +90,7 @@ namespace Eldatra.Sub.Usual
 		private static void DisplayList( string categoryLabel, int categoryID, string searchKey, string tag, int pageNum, MyDatabase db )
 		{
 			MyHashtable go = Core.GetSetting( db );
-			string appPath = Function.ObjectToString( ( (Hashtable)Core.GetConfig )["AppPath"] );
+			string appPath = Function.ObjectToString( Core.GetConfig["AppPath"] );
 			int page = 0;
 			try
 			{
@@ -104,7 +103,7 @@ namespace Eldatra.Sub.Usual
 			{
 				page = 1;
 			}
-			int articleNum = Function.IntParse( ( (Hashtable)go )["ArticleNum"] );
+			int articleNum = Function.IntParse( go["ArticleNum"] );
 			if ( articleNum < 1 )
 			{
 				articleNum = 1;
@@ -190,7 +189,7 @@ namespace Eldatra.Sub.Usual
 			xml += "</Pages>\n";
 
 			xml += "</This.Articles>\n";
-			Template tpl = new Template( "Theme/" + Function.ObjectToString( ( (Hashtable)go )["Theme"] ) + "/Article_List.xsl" );
+			Template tpl = new Template( "Theme/" + Function.ObjectToString( go["Theme"] ) + "/Article_List.xsl" );
 			tpl.Print( Global.GetXML( xml, db ), false );
 		}
 	}

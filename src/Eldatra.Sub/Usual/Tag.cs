@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Data;
 using Eldatra.Basic;
 using Eldatra.Basic.Provider;
@@ -33,11 +32,11 @@ namespace Eldatra.Sub.Usual {
 					strXml += "</Item>" + "\n";
 				}
 				strXml += "</This.Tags>" + "\n";
-				strXml += "<This.Title>" + "<![CDATA[" + ((Hashtable)lang)["TagsCloud"].ToString() + "]]>" + "</This.Title>" + "\n";
+				strXml += "<This.Title>" + "<![CDATA[" + lang["TagsCloud"].ToString() + "]]>" + "</This.Title>" + "\n";
 				MyCache.Insert("This_Tags", strXml);
 			}
 			// Main
-			Template xsltP = new Template("Theme/" + Function.ObjectToString(((Hashtable)conf)["Theme"]) + "/Tag_List.xsl");
+			Template xsltP = new Template("Theme/" + Function.ObjectToString(conf["Theme"]) + "/Tag_List.xsl");
 			xsltP.Print(Global.GetXML(strXml, db), false);
 		}
 

@@ -157,7 +157,7 @@ namespace Eldatra.Sub.Global.Control {
 		/// <returns>body</returns>
 		public static string VerifyCode(string id, MyLanguageHashtable lang) {
 			string body = string.Empty;
-			body += "<input type=\"text\" id=\"" + id + "\" name=\"" + id + "\" size=\"3\" maxlength=\"3\" class=\"sysInput\"/>" + " " + "<img id=\"" + id + "_Image" + "\" src=\"" + Function.ObjectToString(((Hashtable)Core.GetConfig)["AppPath"]) + "Global/Verifycode.aspx\" style=\"cursor:pointer;\" onclick=\"javascript:this.src='" + Function.ObjectToString(((Hashtable)Core.GetConfig)["AppPath"]) + "Global/Verifycode.aspx?'+Math.random();\"/>" + " " + "<a style=\"cursor:pointer;\" onclick=\"javascript:document.getElementById('" + id + "_Image" + "').src='" + Function.ObjectToString(((Hashtable)Core.GetConfig)["AppPath"]) + "Global/Verifycode.aspx?'+Math.random();\">" + ((Hashtable)lang)["VerifyCodeReload"].ToString() + "</a>";
+			body += "<input type=\"text\" id=\"" + id + "\" name=\"" + id + "\" size=\"3\" maxlength=\"3\" class=\"sysInput\"/>" + " " + "<img id=\"" + id + "_Image" + "\" src=\"" + Function.ObjectToString(Core.GetConfig["AppPath"]) + "Global/Verifycode.aspx\" style=\"cursor:pointer;\" onclick=\"javascript:this.src='" + Function.ObjectToString(Core.GetConfig["AppPath"]) + "Global/Verifycode.aspx?'+Math.random();\"/>" + " " + "<a style=\"cursor:pointer;\" onclick=\"javascript:document.getElementById('" + id + "_Image" + "').src='" + Function.ObjectToString(Core.GetConfig["AppPath"]) + "Global/Verifycode.aspx?'+Math.random();\">" + lang["VerifyCodeReload"].ToString() + "</a>";
 			return body;
 		}
 		/// <summary>

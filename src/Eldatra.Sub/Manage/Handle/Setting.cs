@@ -65,8 +65,8 @@ namespace Eldatra.Sub.Manage.Handle
                     string sql = string.Empty;
                     for (int i = 0; i < keys.Length; i++)
                     {
-                        sql += "DELETE FROM [" + Core.T_Setting + "] WHERE [set_Key] = '" + keys.GetValue(i).ToString() + "';";
-                        sql += "INSERT INTO [" + Core.T_Setting + "] ([set_Key], [set_Value]) VALUES ('" + keys.GetValue(i).ToString() + "', '" + vals.GetValue(i).ToString() + "');";
+                        sql += "DELETE FROM [" + Core.T_Setting + "] WHERE [set_Key] = '" + keys[i] + "';";
+                        sql += "INSERT INTO [" + Core.T_Setting + "] ([set_Key], [set_Value]) VALUES ('" + keys[i] + "', '" + vals[i] + "');";
                     }
                     db.ExecuteNonQuery(sql);
                     xml += Global.Control.XML.HandleBody(lang["SuccessSaveSetting"].ToString(), string.Empty);
@@ -137,8 +137,8 @@ namespace Eldatra.Sub.Manage.Handle
                     string sql = string.Empty;
                     for (int i = 0; i < keys.Length; i++)
                     {
-                        sql += "DELETE FROM [" + Core.T_Setting + "] WHERE [set_Key] = '" + keys.GetValue(i).ToString() + "';";
-                        sql += "INSERT INTO [" + Core.T_Setting + "] ([set_Key], [set_Value]) VALUES ('" + keys.GetValue(i).ToString() + "', '" + vals.GetValue(i).ToString() + "');";
+                        sql += "DELETE FROM [" + Core.T_Setting + "] WHERE [set_Key] = '" + keys[i] + "';";
+                        sql += "INSERT INTO [" + Core.T_Setting + "] ([set_Key], [set_Value]) VALUES ('" + keys[i] + "', '" + vals[i] + "');";
                     }
                     db.ExecuteNonQuery(sql);
                     xml += Global.Control.XML.HandleBody(lang["SuccessSaveParameter"].ToString(), string.Empty);
@@ -218,8 +218,8 @@ namespace Eldatra.Sub.Manage.Handle
                     string sql = string.Empty;
                     for (int i = 0; i < keys.Length; i++)
                     {
-                        sql += "DELETE FROM [" + Core.T_Setting + "] WHERE [set_Key] = '" + keys.GetValue(i).ToString() + "';";
-                        sql += "INSERT INTO [" + Core.T_Setting + "] ([set_Key], [set_Value]) VALUES ('" + keys.GetValue(i).ToString() + "', '" + vals.GetValue(i).ToString() + "');";
+                        sql += "DELETE FROM [" + Core.T_Setting + "] WHERE [set_Key] = '" + keys[i] + "';";
+                        sql += "INSERT INTO [" + Core.T_Setting + "] ([set_Key], [set_Value]) VALUES ('" + keys[i] + "', '" + vals[i] + "');";
                     }
                     db.ExecuteNonQuery(sql);
                     xml += Global.Control.XML.HandleBody(lang["SuccessSaveParameter"].ToString(), string.Empty);
@@ -269,8 +269,8 @@ namespace Eldatra.Sub.Manage.Handle
                     string sql = string.Empty;
                     for (int i = 0; i < keys.Length; i++)
                     {
-                        sql += "DELETE FROM [" + Core.T_Setting + "] WHERE [set_Key] = '" + keys.GetValue(i).ToString() + "';";
-                        sql += "INSERT INTO [" + Core.T_Setting + "] ([set_Key], [set_Value]) VALUES ('" + keys.GetValue(i).ToString() + "', '" + vals.GetValue(i).ToString() + "');";
+                        sql += "DELETE FROM [" + Core.T_Setting + "] WHERE [set_Key] = '" + keys[i] + "';";
+                        sql += "INSERT INTO [" + Core.T_Setting + "] ([set_Key], [set_Value]) VALUES ('" + keys[i] + "', '" + vals[i] + "');";
                     }
                     db.ExecuteNonQuery(sql);
                     xml += Global.Control.XML.HandleBody(lang["SuccessSaveSetting"].ToString(), string.Empty);
@@ -340,7 +340,7 @@ namespace Eldatra.Sub.Manage.Handle
                         sql += "DELETE FROM [" + Core.T_Statistics + "];";
                         for (int i = 0; i < keys.Length; i++)
                         {
-                            sql += "INSERT INTO [" + Core.T_Statistics + "] ([stc_Key], [stc_Value]) VALUES ('" + keys.GetValue(i).ToString() + "', " + vals.GetValue(i).ToString() + ");";
+                            sql += "INSERT INTO [" + Core.T_Statistics + "] ([stc_Key], [stc_Value]) VALUES ('" + keys[i] + "', " + vals[i] + ");";
                         }
                         int count = db.ExecuteNonQuery(sql);
                         xml += Global.Control.XML.HandleBody(string.Format(lang["SuccessDatabaseCount"].ToString(), count), string.Empty);
@@ -413,8 +413,8 @@ namespace Eldatra.Sub.Manage.Handle
                     string sql = string.Empty;
                     for (int i = 0; i < keys.Length; i++)
                     {
-                        sql += "DELETE FROM [" + Core.T_Setting + "] WHERE [set_Key] = '" + keys.GetValue(i).ToString() + "';";
-                        sql += "INSERT INTO [" + Core.T_Setting + "] ([set_Key], [set_Value]) VALUES ('" + keys.GetValue(i).ToString() + "', '" + vals.GetValue(i).ToString() + "');";
+                        sql += "DELETE FROM [" + Core.T_Setting + "] WHERE [set_Key] = '" + keys[i] + "';";
+                        sql += "INSERT INTO [" + Core.T_Setting + "] ([set_Key], [set_Value]) VALUES ('" + keys[i] + "', '" + vals[i] + "');";
                     }
                     db.ExecuteNonQuery(sql);
                     xml += Global.Control.XML.HandleBody(lang["SuccessSaveMailService"].ToString(), string.Empty);

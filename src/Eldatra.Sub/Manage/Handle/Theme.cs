@@ -53,18 +53,18 @@ namespace Eldatra.Sub.Manage.Handle {
 					sql += "DELETE FROM [" + Core.T_Setting + "] WHERE [set_Key] = 'Theme';";
 					sql += "INSERT INTO [" + Core.T_Setting + "] ([set_Key], [set_Value]) VALUES ('Theme', '" + Function.SQLiteEncode(sysSettingTheme) + "');";
 					db.ExecuteNonQuery(sql);
-					body += Global.Control.XML.HandleBody(((Hashtable)lang)["SuccessSaveTheme"].ToString(), string.Empty);
+					body += Global.Control.XML.HandleBody(lang["SuccessSaveTheme"].ToString(), string.Empty);
 				} catch (Exception ex) {
 					body += Global.Control.XML.HandleBody(ex.Message, string.Empty);
 				}
 			} else {
 				string theme = string.Empty;
 				try {
-					theme = ((Hashtable)Core.GetSetting(db))["Theme"].ToString();
+					theme = Core.GetSetting(db)["Theme"].ToString();
 				} catch { }
 				ArrayList names = new ArrayList();
-				names.Add(((Hashtable)lang)["ThemePreview"].ToString());
-				names.Add(((Hashtable)lang)["ThemeSelect"].ToString());
+				names.Add(lang["ThemePreview"].ToString());
+				names.Add(lang["ThemeSelect"].ToString());
 				names.Add(string.Empty);
 				ArrayList controls = new ArrayList();
 				controls.Add(Elements.Image("sysThemePreview", "../Theme/" + theme + "/Preview.png", 300, 180, string.Empty));
@@ -73,10 +73,10 @@ namespace Eldatra.Sub.Manage.Handle {
 					selName.Add(Function.GetBaseName(themePath));
 				}
 				controls.Add(Elements.Select("sysSettingTheme", 0, selName, selName, theme, "javascript:document.getElementById('sysThemePreview').src='../Theme/' + this.value + '/Preview.png';"));
-				controls.Add(Elements.Button(string.Empty, string.Empty, ((Hashtable)lang)["ButtonSave"].ToString(), "javascript:System.Theme.Save(this.form.sysSettingTheme.value);")
-					+ Elements.Button(string.Empty, "reset", ((Hashtable)lang)["ButtonReset"].ToString(), string.Empty));
-				string xmlBody = Elements.Caption(((Hashtable)lang)["SetTheme"].ToString());
-				xmlBody += Elements.Body(string.Empty, string.Empty, string.Empty, "post", names, controls, ((Hashtable)lang)["ErrorArray"].ToString());
+				controls.Add(Elements.Button(string.Empty, string.Empty, lang["ButtonSave"].ToString(), "javascript:System.Theme.Save(this.form.sysSettingTheme.value);")
+					+ Elements.Button(string.Empty, "reset", lang["ButtonReset"].ToString(), string.Empty));
+				string xmlBody = Elements.Caption(lang["SetTheme"].ToString());
+				xmlBody += Elements.Body(string.Empty, string.Empty, string.Empty, "post", names, controls, lang["ErrorArray"].ToString());
 				body += Global.Control.XML.HandleBody(string.Empty, xmlBody);
 			}
 			return body;
@@ -106,9 +106,9 @@ namespace Eldatra.Sub.Manage.Handle {
 						}
 					}
 					if (successZip) {
-						body += Elements.NewPage(Elements.Script("alert(\"" + ((Hashtable)lang)["SuccessThemeInstall"].ToString() + "\");"));
+						body += Elements.NewPage(Elements.Script("alert(\"" + lang["SuccessThemeInstall"].ToString() + "\");"));
 					} else {
-						body += Elements.NewPage(Elements.Script("alert(\"" + ((Hashtable)lang)["FailureThemeInstall"].ToString() + "\");"));
+						body += Elements.NewPage(Elements.Script("alert(\"" + lang["FailureThemeInstall"].ToString() + "\");"));
 					}
 				} catch (Exception ex) {
 					body += Elements.NewPage("<script>alert(\"" + HttpUtility.JavaScriptStringEncode(ex.Message) + "\");</script>");
@@ -116,18 +116,18 @@ namespace Eldatra.Sub.Manage.Handle {
 			} else {
 				string theme = string.Empty;
 				try {
-					theme = ((Hashtable)Core.GetSetting(db))["Theme"].ToString();
+					theme = Core.GetSetting(db)["Theme"].ToString();
 				} catch { }
 				ArrayList names = new ArrayList();
-				names.Add(((Hashtable)lang)["ThemeInstallIntro"].ToString());
+				names.Add(lang["ThemeInstallIntro"].ToString());
 				names.Add(string.Empty);
 				ArrayList controls = new ArrayList();
-				controls.Add(((Hashtable)lang)["IntroThemeInstall"].ToString());
-				controls.Add(Elements.Button(string.Empty, string.Empty, ((Hashtable)lang)["ButtonInstall"].ToString(), "javascript:document.getElementById('sysThemeInstall').submit();")
-					+ Elements.Button(string.Empty, "reset", ((Hashtable)lang)["ButtonReset"].ToString(), string.Empty));
-				string xmlBody = Elements.Caption(((Hashtable)lang)["InstallTheme"].ToString());
-				xmlBody += Elements.UploadBody("sysThemeInstall", "sysFilesUpload", ((Hashtable)lang)["ThemeInstallFile"].ToString(), "Handle.aspx?Class=Theme&Mode=Install&Job=Post", "sysThemeInstallTarget", string.Empty);
-				xmlBody += Elements.Body(string.Empty, string.Empty, string.Empty, "post", names, controls, ((Hashtable)lang)["ErrorArray"].ToString());
+				controls.Add(lang["IntroThemeInstall"].ToString());
+				controls.Add(Elements.Button(string.Empty, string.Empty, lang["ButtonInstall"].ToString(), "javascript:document.getElementById('sysThemeInstall').submit();")
+					+ Elements.Button(string.Empty, "reset", lang["ButtonReset"].ToString(), string.Empty));
+				string xmlBody = Elements.Caption(lang["InstallTheme"].ToString());
+				xmlBody += Elements.UploadBody("sysThemeInstall", "sysFilesUpload", lang["ThemeInstallFile"].ToString(), "Handle.aspx?Class=Theme&Mode=Install&Job=Post", "sysThemeInstallTarget", string.Empty);
+				xmlBody += Elements.Body(string.Empty, string.Empty, string.Empty, "post", names, controls, lang["ErrorArray"].ToString());
 				body += Global.Control.XML.HandleBody(string.Empty, xmlBody);
 			}
 			return body;
@@ -151,36 +151,36 @@ namespace Eldatra.Sub.Manage.Handle {
 					string sysFilePath = Function.POST("sysFilePath");
 					sysFilePath = sysFilePath.Replace("..\\", string.Empty).Replace("../", string.Empty);
 					Function.FileWrite("Theme/" + ThemeFile(Function.URLDecode(sysFilePath)), sysFileCode, true);
-					body += Elements.NewPage(Elements.Script("alert(\"" + ((Hashtable)lang)["SuccessSave"].ToString() + "\");"));
+					body += Elements.NewPage(Elements.Script("alert(\"" + lang["SuccessSave"].ToString() + "\");"));
 				} catch (Exception ex) {
 					body += Elements.NewPage("<script>alert(\"" + HttpUtility.JavaScriptStringEncode(ex.Message) + "\");</script>");
 				}
 			} else {
 				string theme = string.Empty;
 				try {
-					theme = ((Hashtable)Core.GetSetting(db))["Theme"].ToString();
+					theme = Core.GetSetting(db)["Theme"].ToString();
 				} catch { }
 				ArrayList names = new ArrayList();
 				ArrayList controls = new ArrayList();
-				string xmlBody = Elements.Caption(((Hashtable)lang)["FileEdit"].ToString());
+				string xmlBody = Elements.Caption(lang["FileEdit"].ToString());
 				if (filePath != string.Empty) {
-					names.Add(((Hashtable)lang)["File"].ToString());
+					names.Add(lang["File"].ToString());
 					controls.Add(Elements.Input("text", "sysFilePath", Function.URLEncode(filePath), 50, 255, "style=\"display:none;\"")
 						+ Function.HTMLEncode(filePath));
-					names.Add(((Hashtable)lang)["Code"].ToString());
+					names.Add(lang["Code"].ToString());
 					controls.Add(Elements.Textarea("sysFileCode", Function.HTMLEncode(Function.GetFileContent("Theme/" + filePath)), 80, 20, string.Empty));
 					names.Add(Elements.IFrame("sysHiddleSaveControlFrame"));
-					controls.Add(Elements.Button(string.Empty, string.Empty, ((Hashtable)lang)["ButtonSave"].ToString(), "javascript:document.getElementById('sysHiddleSaveControlForm').submit();")
-						+ Elements.Button(string.Empty, "reset", ((Hashtable)lang)["ButtonReset"].ToString(), string.Empty));
-					xmlBody += Elements.Body("sysHiddleSaveControlForm", "Handle.aspx?Class=Theme&Mode=Edit&Job=Post", "sysHiddleSaveControlFrame", "post", names, controls, ((Hashtable)lang)["ErrorArray"].ToString());
+					controls.Add(Elements.Button(string.Empty, string.Empty, lang["ButtonSave"].ToString(), "javascript:document.getElementById('sysHiddleSaveControlForm').submit();")
+						+ Elements.Button(string.Empty, "reset", lang["ButtonReset"].ToString(), string.Empty));
+					xmlBody += Elements.Body("sysHiddleSaveControlForm", "Handle.aspx?Class=Theme&Mode=Edit&Job=Post", "sysHiddleSaveControlFrame", "post", names, controls, lang["ErrorArray"].ToString());
 				} else {
 					string rootPath = "Theme/" + theme + "/";
 					// Main
 					LotGetPath(HttpContext.Current.Server.MapPath(rootPath), names, controls, lang);
 					// AccessNames
 					foreach (string filename in Directory.GetFiles(HttpContext.Current.Server.MapPath(rootPath))) {
-						names.Add("<a href=\"javascript:System.Theme.Edit('" + filename.Replace(HttpContext.Current.Server.MapPath("Theme/"), string.Empty).Replace("\\", "/") + "');\">" + ((Hashtable)lang)["Edit"].ToString() + "</a>");
-						controls.Add(filename.ToString().Replace(HttpContext.Current.Server.MapPath("Theme/"), string.Empty).Replace("\\", "/"));
+						names.Add("<a href=\"javascript:System.Theme.Edit('" + filename.Replace(HttpContext.Current.Server.MapPath("Theme/"), string.Empty).Replace("\\", "/") + "');\">" + lang["Edit"].ToString() + "</a>");
+						controls.Add(filename.Replace(HttpContext.Current.Server.MapPath("Theme/"), string.Empty).Replace("\\", "/"));
 					}
 					xmlBody += Elements.Body(string.Empty, string.Empty, string.Empty, "post", names, controls, string.Empty);
 				}
@@ -207,12 +207,12 @@ namespace Eldatra.Sub.Manage.Handle {
 			string[] folders = Directory.GetDirectories(rootPath);
 			for (int i = 0; i < folders.Length; i++) {
 				// Main
-				string[] filenames = Directory.GetFiles(folders[i].ToString());
+				string[] filenames = Directory.GetFiles(folders[i]);
 				for (int j = 0; j < filenames.Length; j++) {
-					names.Add("<a href=\"javascript:System.Theme.Edit('" + filenames[j].Replace(HttpContext.Current.Server.MapPath("Theme/"), string.Empty).Replace("\\", "/") + "');\">" + ((Hashtable)lang)["Edit"].ToString() + "</a>");
-					controls.Add(filenames[j].ToString().Replace(HttpContext.Current.Server.MapPath("Theme/"), string.Empty).Replace("\\", "/"));
+					names.Add("<a href=\"javascript:System.Theme.Edit('" + filenames[j].Replace(HttpContext.Current.Server.MapPath("Theme/"), string.Empty).Replace("\\", "/") + "');\">" + lang["Edit"].ToString() + "</a>");
+					controls.Add(filenames[j].Replace(HttpContext.Current.Server.MapPath("Theme/"), string.Empty).Replace("\\", "/"));
 				}
-				LotGetPath(folders[i].ToString(), names, controls, lang);
+				LotGetPath(folders[i], names, controls, lang);
 			}
 		}
 		#endregion

@@ -244,7 +244,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
             listInput.Add(Elements.Input("text", "sysLength", "30", 5, 5, string.Empty));
 
             // 调用代码
-            string callCode = Function.ObjectToString(((Hashtable)Basic.Core.GetSetting(db))["URL"]);
+            string callCode = Function.ObjectToString(Basic.Core.GetSetting(db)["URL"]);
             listInput.Add(Elements.Textarea("sysScript", string.Empty, 80, 20, string.Empty));
 
             listInput.Add(Elements.Button(string.Empty, string.Empty, lang["ButtonSubmit"].ToString(), "javascript:System.Set.Value(document.getElementById('sysScript'), '<script type=\\'text/javascript\\' src=\\'" + callCode + "/CallWizard.aspx?CategoryID='+this.form.sysCategoryID.value+'&amp;Rows='+this.form.sysRows.value+'&amp;Length='+this.form.sysLength.value+'\\'></script>');"));

@@ -48,7 +48,7 @@ namespace Eldatra.Sub.Usual.Handle.Class {
             string result = string.Empty;
             string resultBody = string.Empty;
             string content = string.Empty;
-            try { content = ((Object)db.ExecuteScalar(@"SELECT [art_Content] FROM [" + Core.T_Article + @"] WHERE [art_ID] = " + id + @" AND [art_Password] = '" + Function.SQLiteEncode(postPassword) + @"'")).ToString(); } catch { }
+            try { content = db.ExecuteScalar(@"SELECT [art_Content] FROM [" + Core.T_Article + @"] WHERE [art_ID] = " + id + @" AND [art_Password] = '" + Function.SQLiteEncode(postPassword) + @"'").ToString(); } catch { }
             resultBody += @"<This.Message><![CDATA[" + (content == string.Empty ? lang["FailureArticlePasswordCheck"].ToString() : String.Empty) + @"]]></This.Message>\n";
             resultBody += @"<This.Content><![CDATA[" + content + @"]]></This.Content>\n";
             MyCache.Insert("This_Article_Password_Check_" + id, resultBody);
