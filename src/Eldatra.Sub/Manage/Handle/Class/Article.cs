@@ -10,8 +10,6 @@ using Eldatra.Sub.Global.Control;
 
 namespace Eldatra.Sub.Manage.Handle.Class
 {
-    using List = System.Collections.ArrayList;
-
     public static class Article
     {
         public static string Display(MyLanguageHashtable lang, MyDatabase db)
@@ -159,7 +157,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
             else
             {
                 #region 布局表单
-                List formTitle = new List();
+                ArrayList formTitle = new ArrayList();
                 formTitle.Add(lang["ArticleTitle"].ToString());
                 formTitle.Add(lang["ArticleTags"].ToString());
                 formTitle.Add(string.Empty);
@@ -173,8 +171,8 @@ namespace Eldatra.Sub.Manage.Handle.Class
                 formTitle.Add(lang["ArticleTrackbackList"].ToString());
                 string formCode = string.Empty;
 
-                List categoryValue = new List();
-                List categoryCaption = new List();
+                ArrayList categoryValue = new ArrayList();
+                ArrayList categoryCaption = new ArrayList();
 
                 foreach (DataRow dr in db.GetDS("SELECT * FROM [" + Core.T_Category + "] ORDER BY [cate_Sorting] ASC",Core.T_Category).Tables[Core.T_Category].Rows)
                 {
@@ -187,7 +185,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
                     article["art_Publish"] = Function.GetNow();
                 }
 
-                List formContent = new List();
+                ArrayList formContent = new ArrayList();
                 formContent.Add(Elements.Input("text", "sysArticleTitle", Function.ObjectToString(article["art_Title"]), 50, 255, string.Empty) + Elements.Select("sysArticleCategoryID", 0, categoryValue, categoryCaption, Function.IntParse(article["art_CategoryID"]).ToString(), string.Empty));
                 formContent.Add(Elements.Input("text", "sysArticleTags", Function.ObjectToString(article["art_Tags"]), 60, 255, "onfocus=\"javascript:System.Article.TagsSelectStart();\" onblur=\"javascript:System.Article.TagsSelectEnd();\"") + lang["IntroArticleTags"].ToString());
                 formContent.Add("<div id=\"sysArticleTagsCue\"></div>");
@@ -319,7 +317,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
 
         private static string ToIdList(string check)
         {
-            List ids = new List();
+            ArrayList ids = new ArrayList();
             foreach (string item in check.Split(','))
             {
                 ids.Add(Function.IntParse(item.Trim()).ToString());
@@ -347,10 +345,10 @@ namespace Eldatra.Sub.Manage.Handle.Class
             int articleList = 20;
             int articleListBegin = (pageRealPage - 1) * articleList;
 
-            List formTitle = new List();
+            ArrayList formTitle = new ArrayList();
             formTitle.Add(lang["Search"].ToString());
 
-            List formContent = new List();
+            ArrayList formContent = new ArrayList();
             formContent.Add(Elements.Input("text", "sysArticleSearchKey", string.Empty, 30, 255, string.Empty) + Elements.Button(string.Empty, string.Empty, lang["ButtonSearch"].ToString(), "javascript:System.Article.SelectPage(" + cateID.ToString() + ", this.form.sysArticleSearchKey.value, 1);"));
 
             #region 生成列表类表单
