@@ -28,7 +28,6 @@ namespace Eldatra.Sub.Manage
                     Handle.Main.Display(oLang, db);
                     return;
                 default:
-                    MyHashtable Config = Core.GetConfig;
                     String oXML = String.Empty;
                     oXML += "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n";
                     oXML += "<Raldabex.UI>\n";

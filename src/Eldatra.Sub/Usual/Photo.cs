@@ -50,7 +50,6 @@ namespace Eldatra.Sub.Usual
             string strWhere = string.Empty;
             strWhere += " WHERE (" + Core.T_Photo + ".pht_Verify <> 0) AND (" + Core.T_Photo + ".pht_AlbumID = " + id + ")";
             string title = string.Empty;
-            int albumID = 0;
             DataRowCollection Rows = MyCache.Get("This_Photos_List_" + id + "_" + pageNum) as DataRowCollection;
             if (Rows == null)
             {
@@ -71,7 +70,6 @@ namespace Eldatra.Sub.Usual
                 strResult += "<Album.Publish><![CDATA[" + Row["abm_Publish"] + "]]></Album.Publish>\n";
                 strResult += "</Item>\n";
                 title = Row["abm_Name"].ToString();
-                albumID = Function.IntParse(Row["abm_ID"]);
             }
             strResult += "<Pages>\n";
             object Pages = MyCache.Get("This_Photos_Pages_" + id + "_" + pageNum);

@@ -10,7 +10,6 @@ namespace Eldatra.Sub.Usual {
 	public static class Tag {
 
 		public static void Display(MyLanguageHashtable lang, MyDatabase db) {
-			string act = Function.GET("Action");
 			DisplayList(lang, db);
 		}
 

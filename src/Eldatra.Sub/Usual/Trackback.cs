@@ -33,7 +33,6 @@ namespace Eldatra.Sub.Usual
             if (Function.IntParse(Config["SwitchTrackback"]) != 0)
             {
                 Int32 article = (label != String.Empty ? Function.IntParse(db.ExecuteScalar("SELECT [art_ID] FROM [" + Core.T_Article + "] WHERE [art_Label] = '" + Function.SQLiteEncode(label) + "'")) : id);
-                Int32 autoVerify = Function.IntParse(Config["AutoVerifyTrackback"]);
                 String title = Function.POST("title"),
                        excerpt = Function.POST("excerpt"),
                        url = Function.POST("url"),

@@ -24,7 +24,6 @@ namespace Eldatra.Sub.Manage.Handle
         {
 
             string resultString = string.Empty;
-            string mode = Function.GET("Mode");
             resultString += Attach.List(lang, Function.IntParse(Function.GET("Page")), db);
             return resultString;
         }

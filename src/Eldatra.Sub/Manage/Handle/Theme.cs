@@ -114,10 +114,6 @@ namespace Eldatra.Sub.Manage.Handle {
 					body += Elements.NewPage("<script>alert(\"" + HttpUtility.JavaScriptStringEncode(ex.Message) + "\");</script>");
 				}
 			} else {
-				string theme = string.Empty;
-				try {
-					theme = Core.GetSetting(db)["Theme"].ToString();
-				} catch { }
 				ArrayList names = new ArrayList();
 				names.Add(lang["ThemeInstallIntro"].ToString());
 				names.Add(string.Empty);

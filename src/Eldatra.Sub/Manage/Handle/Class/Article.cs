@@ -65,7 +65,6 @@ namespace Eldatra.Sub.Manage.Handle.Class
                 try
                 {
                     #region 初始化变量
-                    string errorString = string.Empty;
 
                     int categoryID = Function.IntParse(Function.POST("sysArticleCategoryID"));
                     string title = Function.POST("sysArticleTitle");

@@ -57,7 +57,6 @@ namespace Eldatra.Sub.Manage.Handle.Class
                 // 提交回复
                 try
                 {
-                    string path = string.Empty;
                     string sysBoardReply = Function.POST("sysBoardReply");
                     int sysBoardVerify = Function.IntParse(Function.POST("sysBoardVerify"));
                     int sysBoardToMail = Function.IntParse(Function.POST("sysBoardToMail"));

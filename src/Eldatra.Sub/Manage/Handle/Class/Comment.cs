@@ -53,7 +53,6 @@ namespace Eldatra.Sub.Manage.Handle.Class
 			{
 				try
 				{
-					string cmtID = string.Empty;
 					string cmtReply = Function.POST("sysCommentReply");
 					int cmtVerify = Function.IntParse(Function.POST("sysCommentVerify"));
 					int cmtMail = Function.IntParse(Function.POST("sysCommentToMail"));

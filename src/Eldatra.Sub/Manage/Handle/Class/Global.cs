@@ -41,7 +41,6 @@ namespace Eldatra.Sub.Manage.Handle.Class
         static string CheckUpdate(MyLanguageHashtable lang)
         {
             string html = string.Empty;
-            string Job = Function.GET("Job");
 
             // 远程XML
             string urlPath = Function.ObjectToString(Core.GetConfig["UpdateURL"]);
@@ -212,7 +211,6 @@ namespace Eldatra.Sub.Manage.Handle.Class
         static string Mix(MyLanguageHashtable lang, MyDatabase db)
         {
             string html = string.Empty;
-            string Job = Function.GET("Job");
 
             ArrayList labelArray = new ArrayList();
 
@@ -225,7 +223,6 @@ namespace Eldatra.Sub.Manage.Handle.Class
             ArrayList listInput = new ArrayList();
 
             // 分类
-            string options = string.Empty;
             ArrayList optionValues = new ArrayList();
             ArrayList optionTexts = new ArrayList();
             optionValues.Add("0");

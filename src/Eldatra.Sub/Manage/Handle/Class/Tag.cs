@@ -15,7 +15,6 @@ namespace Eldatra.Sub.Manage.Handle.Class {
         /// </summary>
         public static string Display(MyLanguageHashtable lang, MyDatabase db) {
             string result = string.Empty;
-            string mode = Function.GET("Mode");
             result = List(lang, Function.IntParse(Function.GET("Page")), db);
             if (Function.GET("Job") != string.Empty) { MyCache.RemoveByPattern(@"(Append_Tags|This_Tags|System_Statistics_(.*))"); }
             return result;

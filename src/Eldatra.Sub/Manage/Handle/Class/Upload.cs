@@ -56,7 +56,6 @@ namespace Eldatra.Sub.Manage.Handle.Class
                                 string fileExt = Path.GetExtension(nfileName);
                                 if (CheckIsImage(fileExt))
                                 {
-                                    string stateid = stateID;
                                     string filepath = appPath + nfileName;
                                     int wmSeat = Function.IntParse(setting["WMSeat"]);
                                     files[i].SaveAs(HttpContext.Current.Server.MapPath(filepath + (wmSeat > 0 ? ".tmp" : string.Empty)));
@@ -64,10 +63,10 @@ namespace Eldatra.Sub.Manage.Handle.Class
                                     {
                                         Function.CreateCopyRightImage(filepath + ".tmp", filepath, "Common/Image/watermark.png", wmSeat, true);
                                     }
-                                    if (stateid != string.Empty)
+                                    if (stateID != string.Empty)
                                     {
                                         string param = string.Empty;
-                                        param = param + "window.parent.document.getElementById(\"" + ScriptString(stateid) + "\").innerHTML+=\"<a href=\\\"" + HtmlScriptString(filepath) + "\\\" target=\\\"_blank\\\">" + HtmlScriptString(fileName) + "</a><br/>\";";
+                                        param = param + "window.parent.document.getElementById(\"" + ScriptString(stateID) + "\").innerHTML+=\"<a href=\\\"" + HtmlScriptString(filepath) + "\\\" target=\\\"_blank\\\">" + HtmlScriptString(fileName) + "</a><br/>\";";
                                         o = o + Elements.Script(param);
                                     }
                                     db.ExecuteNonQuery("INSERT INTO [" + Core.T_Photo + "] ([pht_AlbumID], [pht_Name], [pht_Path], [pht_Publish], [pht_Verify]) VALUES (" + albumID + ", \'" + Function.SQLiteEncode(fileName) + "\', \'" + Function.SQLiteEncode(filepath) + "\', \'" + Function.GetNow() + "\', " + Function.IntParse(Core.GetSetting(db)["PlusPhotoAutoVerify"]) + ")");
@@ -120,8 +119,6 @@ namespace Eldatra.Sub.Manage.Handle.Class
                             string fileExt = Path.GetExtension(nfileName);
                             if (CheckFileExt(fileExt, setting))
                             {
-                                string editorid = editorID;
-                                string stateid = stateID;
                                 string filepath = appPath + nfileName;
                                 int wmSeat = Function.IntParse(setting["WMSeat"]);
 
@@ -139,13 +136,13 @@ namespace Eldatra.Sub.Manage.Handle.Class
                                     Function.CreateCopyRightImage(filepath + ".tmp", filepath, "Common/Image/watermark.png", Function.IntParse(setting["WMSeat"]), true);
                                 }
 
-                                if (stateid != string.Empty)
+                                if (stateID != string.Empty)
                                 {
                                     string param = string.Empty;
-                                    param = param + "window.parent.document.getElementById(\"" + ScriptString(stateid) + "\").innerHTML+=\"";
-                                    if (editorid != string.Empty)
+                                    param = param + "window.parent.document.getElementById(\"" + ScriptString(stateID) + "\").innerHTML+=\"";
+                                    if (editorID != string.Empty)
                                     {
-                                        param = param + "<a href=\\\"#\\\" onclick=\\\"javascript:System.Set.EditorInsert('" + ScriptString(ScriptString(editorid)) + "',";
+                                        param = param + "<a href=\\\"#\\\" onclick=\\\"javascript:System.Set.EditorInsert('" + ScriptString(ScriptString(editorID)) + "',";
                                         if (CheckIsImage(fileExt))
                                         {
                                             param = param + "System.Get.ImageHTML('" + ScriptString(ScriptString(filepath)) + "')";
