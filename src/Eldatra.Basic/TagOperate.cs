@@ -1,6 +1,4 @@
 using System;
-using System.Web;
-using System.Web.Caching;
 using System.Data;
 using Eldatra.Basic.Provider;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Web;
-using System.Web.Security;
 using Eldatra.Basic;
 using Eldatra.Basic.Provider;
 

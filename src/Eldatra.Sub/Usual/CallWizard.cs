@@ -1,7 +1,5 @@
 using System.Data;
-using System.Web.SessionState;
 using System.Web;
-using System.Drawing.Imaging;
 using Eldatra.Basic;
 using Eldatra.Basic.Provider;
 

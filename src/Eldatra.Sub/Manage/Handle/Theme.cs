@@ -1,9 +1,7 @@
 using System;
-using System.Data;
 using System.IO;
 using System.Web;
 using System.Collections;
-using System.Web.UI.WebControls;
 using Eldatra.Basic;
 using Eldatra.Basic.Provider;
 using Eldatra.Sub.Global.Control;

@@ -1,7 +1,6 @@
 using System.Web;
 using Eldatra.Basic;
 using Eldatra.Basic.Provider;
-using Eldatra.Sub.Usual;
 using Eldatra.Sub.Usual.Handle.Class;
 
 namespace Eldatra.Sub.Usual.Handle

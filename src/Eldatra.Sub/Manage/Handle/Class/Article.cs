@@ -5,7 +5,6 @@ using System.Collections;
 using System.Web;
 using Eldatra.Basic;
 using Eldatra.Basic.Provider;
-using Eldatra.Sub.Global;
 using Eldatra.Sub.Global.Control;
 
 namespace Eldatra.Sub.Manage.Handle.Class

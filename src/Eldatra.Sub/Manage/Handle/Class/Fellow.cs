@@ -3,7 +3,6 @@ using System.Web;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
-using System.Resources;
 using Eldatra.Basic;
 using Eldatra.Basic.Provider;
 using Eldatra.Sub.Global.Control;

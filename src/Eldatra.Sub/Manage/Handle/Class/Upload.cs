@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Web;
-using System.Drawing;
-using System.Resources;
 using Eldatra.Basic;
 using Eldatra.Basic.Provider;
 using Eldatra.Sub.Global.Control;

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Web;
 using Eldatra.Basic;
 using Eldatra.Basic.Provider;

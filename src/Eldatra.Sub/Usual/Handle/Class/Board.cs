@@ -1,7 +1,5 @@
 using System;
-using System.Security.Cryptography;
 using System.Text.RegularExpressions;
-using System.Xml.Xsl;
 
 using Eldatra.Basic;
 using Eldatra.Basic.Provider;
