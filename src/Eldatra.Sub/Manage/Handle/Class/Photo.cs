@@ -43,33 +43,33 @@ namespace Eldatra.Sub.Manage.Handle.Class
         /// <param name="db">数据库对象</param>
         private static string Album(MyLanguageHashtable lang, int id, MyDatabase db)
         {
-            MyHashtable h = new MyHashtable();
+            MyHashtable ht = new MyHashtable();
             DataSet ds = db.GetDS("SELECT * FROM [" + Core.T_Album + "] WHERE [abm_ID] = " + id.ToString(), 0, 1, Core.T_Album);
             foreach (DataRow dr in ds.Tables[Core.T_Album].Rows)
             {
-                for (int int1 = 0; int1 < ds.Tables[Core.T_Album].Columns.Count; int1++)
+                for (int i = 0; i < ds.Tables[Core.T_Album].Columns.Count; i++)
                 {
-                    string str1 = ds.Tables[Core.T_Album].Columns[int1].ColumnName;
-                    h.Add(str1, Function.HTMLEncode(dr[str1].ToString()));
+                    string columnName = ds.Tables[Core.T_Album].Columns[i].ColumnName;
+                    ht.Add(columnName, Function.HTMLEncode(dr[columnName].ToString()));
                 }
             }
-            string s = string.Empty;
+            string html = string.Empty;
             if (Function.GET("Job") == "Post")
             {
                 try
                 {
-                    string str1 = string.Empty;
+                    string message = string.Empty;
                     string AlbumName = Function.POST("sysAlbumName");
                     string AlbumIntro = Function.POST("sysAlbumIntro");
                     int AlbumSorting = Function.IntParse(Function.POST("sysAlbumSorting"));
                     int AlbumVerify = Function.IntParse(Function.POST("sysAlbumVerify"));
                     if (AlbumName.Length < 1 || AlbumName.Length > 50)
                     {
-                        str1 = lang["FailureAlbumName"].ToString();
+                        message = lang["FailureAlbumName"].ToString();
                     }
-                    if (str1 != string.Empty)
+                    if (message != string.Empty)
                     {
-                        s += XML.HandleBody(str1, string.Empty);
+                        html += XML.HandleBody(message, string.Empty);
                     }
                     else
                     {
@@ -83,45 +83,45 @@ namespace Eldatra.Sub.Manage.Handle.Class
                             sql += "INSERT INTO [" + Core.T_Album + "] ([abm_Name], [abm_Intro], [abm_Sorting], [abm_Publish], [abm_Verify]) VALUES ('" + Function.SQLiteEncode(AlbumName) + "', '" + Function.SQLiteEncode(AlbumIntro) + "', " + AlbumSorting.ToString() + ", '" + Function.SQLiteEncode(Function.GetNow()) + "', " + AlbumVerify.ToString() + ");";
                         }
                         db.ExecuteNonQuery(sql);
-                        s += XML.HandleBody(lang["SuccessAlbumSave"].ToString(), listCode(lang, 0, 0, db));
+                        html += XML.HandleBody(lang["SuccessAlbumSave"].ToString(), listCode(lang, 0, 0, db));
                     }
                 }
                 catch (Exception e)
                 {
-                    s += XML.HandleBody(e.Message, string.Empty);
+                    html += XML.HandleBody(e.Message, string.Empty);
                 }
             }
             else
             {
-                ArrayList x = new ArrayList();
-                ArrayList y = new ArrayList();
-                x.Add(lang["AlbumName"].ToString());
-                x.Add(lang["AlbumIntro"].ToString());
-                x.Add(lang["AlbumSorting"].ToString());
-                x.Add(lang["AlbumVerify"].ToString());
-                x.Add(string.Empty);
-                y.Add(Elements.Input("text", "sysAlbumName", Function.ObjectToString(h["abm_Name"]), 20, 255, string.Empty)
+                ArrayList labelArray = new ArrayList();
+                ArrayList inputArray = new ArrayList();
+                labelArray.Add(lang["AlbumName"].ToString());
+                labelArray.Add(lang["AlbumIntro"].ToString());
+                labelArray.Add(lang["AlbumSorting"].ToString());
+                labelArray.Add(lang["AlbumVerify"].ToString());
+                labelArray.Add(string.Empty);
+                inputArray.Add(Elements.Input("text", "sysAlbumName", Function.ObjectToString(ht["abm_Name"]), 20, 255, string.Empty)
                       +
                       lang["IntroAlbumName"].ToString());
-                y.Add(Elements.Input("text", "sysAlbumIntro", Function.ObjectToString(h["abm_Intro"]), 60, 255, string.Empty)
+                inputArray.Add(Elements.Input("text", "sysAlbumIntro", Function.ObjectToString(ht["abm_Intro"]), 60, 255, string.Empty)
                       +
                       lang["IntroAlbumIntro"].ToString());
-                y.Add(Elements.Input("text", "sysAlbumSorting", Function.IntParse(h["abm_Sorting"]).ToString(), 5, 255, string.Empty)
+                inputArray.Add(Elements.Input("text", "sysAlbumSorting", Function.IntParse(ht["abm_Sorting"]).ToString(), 5, 255, string.Empty)
                       +
                       lang["IntroAlbumSorting"].ToString());
-                y.Add(Elements.Radio("sysAlbumVerify0", "sysAlbumVerify", "0", lang["AlbumVerifyFalse"].ToString(), Function.IntParse(h["abm_Verify"]) == 0, string.Empty)
+                inputArray.Add(Elements.Radio("sysAlbumVerify0", "sysAlbumVerify", "0", lang["AlbumVerifyFalse"].ToString(), Function.IntParse(ht["abm_Verify"]) == 0, string.Empty)
                       +
                       "&nbsp;&nbsp;"
                       +
-                      Elements.Radio("sysAlbumVerify1", "sysAlbumVerify", "1", lang["AlbumVerifyTrue"].ToString(), Function.IntParse(h["abm_Verify"]) != 0, string.Empty));
-                y.Add(Elements.Button(string.Empty, string.Empty, lang["ButtonSave"].ToString(), "javascript:System.Album.Post(" + id.ToString() + ", this.form.sysAlbumName.value, this.form.sysAlbumIntro.value, this.form.sysAlbumSorting.value, System.Get.RadioValue('sysAlbumVerify'));")
+                      Elements.Radio("sysAlbumVerify1", "sysAlbumVerify", "1", lang["AlbumVerifyTrue"].ToString(), Function.IntParse(ht["abm_Verify"]) != 0, string.Empty));
+                inputArray.Add(Elements.Button(string.Empty, string.Empty, lang["ButtonSave"].ToString(), "javascript:System.Album.Post(" + id.ToString() + ", this.form.sysAlbumName.value, this.form.sysAlbumIntro.value, this.form.sysAlbumSorting.value, System.Get.RadioValue('sysAlbumVerify'));")
                       +
                       Elements.Button(string.Empty, "reset", lang["ButtonReset"].ToString(), string.Empty));
-                string HTML = Elements.Caption(lang["InsertAlbum"].ToString());
-                HTML += Elements.Body(string.Empty, string.Empty, string.Empty, "post", x, y, lang["ErrorArray"].ToString());
-                s += XML.HandleBody(string.Empty, HTML);
+                string htmlCode = Elements.Caption(lang["InsertAlbum"].ToString());
+                htmlCode += Elements.Body(string.Empty, string.Empty, string.Empty, "post", labelArray, inputArray, lang["ErrorArray"].ToString());
+                html += XML.HandleBody(string.Empty, htmlCode);
             }
-            return s;
+            return html;
         }
 
         /// <summary>
@@ -132,32 +132,32 @@ namespace Eldatra.Sub.Manage.Handle.Class
         /// <param name="db">数据库对象</param>
         private static string PhotoPost(MyLanguageHashtable lang, int id, MyDatabase db)
         {
-            MyHashtable h = new MyHashtable();
+            MyHashtable ht = new MyHashtable();
             DataSet ds = db.GetDS("SELECT * FROM [" + Core.T_Photo + "] WHERE [pht_ID] = " + id.ToString(), 0, 1, Core.T_Photo);
             foreach (DataRow dr in ds.Tables[Core.T_Photo].Rows)
             {
-                for (int int1 = 0; int1 < ds.Tables[Core.T_Photo].Columns.Count; int1++)
+                for (int i = 0; i < ds.Tables[Core.T_Photo].Columns.Count; i++)
                 {
-                    string str1 = ds.Tables[Core.T_Photo].Columns[int1].ColumnName;
-                    h.Add(str1, Function.HTMLEncode(dr[str1].ToString()));
+                    string columnName = ds.Tables[Core.T_Photo].Columns[i].ColumnName;
+                    ht.Add(columnName, Function.HTMLEncode(dr[columnName].ToString()));
                 }
             }
-            string s = string.Empty;
+            string html = string.Empty;
             if (Function.GET("Job") == "Post")
             {
                 try
                 {
-                    string str1 = string.Empty;
+                    string message = string.Empty;
                     string PhotoName = Function.POST("sysPhotoName");
                     string PhotoIntro = Function.POST("sysPhotoIntro");
                     int PhotoVerify = Function.IntParse(Function.POST("sysPhotoVerify"));
                     if (PhotoName.Length < 1 || PhotoName.Length > 50)
                     {
-                        str1 = lang["FailurePhotoName"].ToString();
+                        message = lang["FailurePhotoName"].ToString();
                     }
-                    if (str1 != string.Empty)
+                    if (message != string.Empty)
                     {
-                        s += XML.HandleBody(str1, string.Empty);
+                        html += XML.HandleBody(message, string.Empty);
                     }
                     else
                     {
@@ -167,41 +167,41 @@ namespace Eldatra.Sub.Manage.Handle.Class
                             sql += "UPDATE [" + Core.T_Photo + "] SET [pht_Name] = '" + Function.SQLiteEncode(PhotoName) + "', [pht_Intro] = '" + Function.SQLiteEncode(PhotoIntro) + "', [pht_Verify] = " + PhotoVerify.ToString() + " WHERE [pht_ID] = " + id.ToString() + ";";
                         }
                         db.ExecuteNonQuery(sql);
-                        s += XML.HandleBody(lang["SuccessPhotoSave"].ToString(), listCode(lang, 0, 0, db));
+                        html += XML.HandleBody(lang["SuccessPhotoSave"].ToString(), listCode(lang, 0, 0, db));
                     }
                 }
                 catch (Exception e)
                 {
-                    s += XML.HandleBody(e.Message, string.Empty);
+                    html += XML.HandleBody(e.Message, string.Empty);
                 }
             }
             else
             {
-                ArrayList x = new ArrayList();
-                ArrayList y = new ArrayList();
-                x.Add(lang["PhotoName"].ToString());
-                x.Add(lang["PhotoIntro"].ToString());
-                x.Add(lang["PhotoVerify"].ToString());
-                x.Add(string.Empty);
-                y.Add(Elements.Input("text", "sysPhotoName", Function.ObjectToString(h["pht_Name"]), 20, 255, string.Empty)
+                ArrayList labelArray = new ArrayList();
+                ArrayList inputArray = new ArrayList();
+                labelArray.Add(lang["PhotoName"].ToString());
+                labelArray.Add(lang["PhotoIntro"].ToString());
+                labelArray.Add(lang["PhotoVerify"].ToString());
+                labelArray.Add(string.Empty);
+                inputArray.Add(Elements.Input("text", "sysPhotoName", Function.ObjectToString(ht["pht_Name"]), 20, 255, string.Empty)
                       +
                       lang["IntroPhotoName"].ToString());
-                y.Add(Elements.Input("text", "sysPhotoIntro", Function.ObjectToString(h["pht_Intro"]), 60, 255, string.Empty)
+                inputArray.Add(Elements.Input("text", "sysPhotoIntro", Function.ObjectToString(ht["pht_Intro"]), 60, 255, string.Empty)
                       +
                       lang["IntroPhotoIntro"].ToString());
-                y.Add(Elements.Radio("sysPhotoVerify0", "sysPhotoVerify", "0", lang["PhotoVerifyFalse"].ToString(), Function.IntParse(h["pht_Verify"]) == 0, string.Empty)
+                inputArray.Add(Elements.Radio("sysPhotoVerify0", "sysPhotoVerify", "0", lang["PhotoVerifyFalse"].ToString(), Function.IntParse(ht["pht_Verify"]) == 0, string.Empty)
                       +
                       "&nbsp;&nbsp;"
                       +
-                      Elements.Radio("sysPhotoVerify1", "sysPhotoVerify", "1", lang["PhotoVerifyTrue"].ToString(), Function.IntParse(h["pht_Verify"]) != 0, string.Empty));
-                y.Add(Elements.Button(string.Empty, string.Empty, lang["ButtonSave"].ToString(), "javascript:System.Photo.Post(" + id.ToString() + ", this.form.sysPhotoName.value, this.form.sysPhotoIntro.value, System.Get.RadioValue('sysPhotoVerify'));")
+                      Elements.Radio("sysPhotoVerify1", "sysPhotoVerify", "1", lang["PhotoVerifyTrue"].ToString(), Function.IntParse(ht["pht_Verify"]) != 0, string.Empty));
+                inputArray.Add(Elements.Button(string.Empty, string.Empty, lang["ButtonSave"].ToString(), "javascript:System.Photo.Post(" + id.ToString() + ", this.form.sysPhotoName.value, this.form.sysPhotoIntro.value, System.Get.RadioValue('sysPhotoVerify'));")
                       +
                       Elements.Button(string.Empty, "reset", lang["ButtonReset"].ToString(), string.Empty));
-                string HTML = Elements.Caption(lang["PhotoEdit"].ToString());
-                HTML += Elements.Body(string.Empty, string.Empty, string.Empty, "post", x, y, lang["ErrorArray"].ToString());
-                s += XML.HandleBody(string.Empty, HTML);
+                string htmlCode = Elements.Caption(lang["PhotoEdit"].ToString());
+                htmlCode += Elements.Body(string.Empty, string.Empty, string.Empty, "post", labelArray, inputArray, lang["ErrorArray"].ToString());
+                html += XML.HandleBody(string.Empty, htmlCode);
             }
-            return s;
+            return html;
         }
 
         /// <summary>
@@ -213,7 +213,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
         /// <param name="db">数据库对象</param>
         private static string List(MyLanguageHashtable lang, int albumID, int page, MyDatabase db)
         {
-            string s = string.Empty;
+            string html = string.Empty;
             switch (Function.GET("Job"))
             {
                 case "AlbumLock"    : try
@@ -226,18 +226,18 @@ namespace Eldatra.Sub.Manage.Handle.Class
                                       {
                                           //滥数据，不处理
                                       }
-                                      s += XML.HandleBody(string.Empty, listCode(lang, albumID, page, db));
+                                      html += XML.HandleBody(string.Empty, listCode(lang, albumID, page, db));
                                       break;
                 case "AlbumDelete"  : try
                                       {
                                           int ID = Function.IntParse(Function.GET("ID"));
                                           DeletePhoto(ID, string.Empty, db);
                                           db.ExecuteNonQuery("DELETE FROM [" + Core.T_Album + "] WHERE [abm_ID] = " + ID.ToString());
-                                          s += XML.HandleBody(lang["SuccessAlbumDelete"].ToString(), listCode(lang, albumID, page, db));
+                                          html += XML.HandleBody(lang["SuccessAlbumDelete"].ToString(), listCode(lang, albumID, page, db));
                                       }
                                       catch (Exception e)
                                       {
-                                          s += XML.HandleBody(e.Message, string.Empty);
+                                          html += XML.HandleBody(e.Message, string.Empty);
                                       }
                                       break;
                 case "PhotoToCover" : if (albumID != 0)
@@ -251,28 +251,28 @@ namespace Eldatra.Sub.Manage.Handle.Class
                                           {
                                               //滥数据，不处理
                                           }
-                                          s += XML.HandleBody(string.Empty, listCode(lang, albumID, page, db));
+                                          html += XML.HandleBody(string.Empty, listCode(lang, albumID, page, db));
                                       }
                                       else
                                       {
-                                          s += XML.HandleBody(lang["FailureNoSelectAlbum"].ToString(), string.Empty);
+                                          html += XML.HandleBody(lang["FailureNoSelectAlbum"].ToString(), string.Empty);
                                       }
                                       break;
                 case "PhotoDelete"  : try
                                       {
                                           string ID = Function.POST("sysPhotoItemCheckBox");
                                           DeletePhoto(0, ID, db);
-                                          s += XML.HandleBody(lang["SuccessFilesDelete"].ToString(), listCode(lang, albumID, page, db));
+                                          html += XML.HandleBody(lang["SuccessFilesDelete"].ToString(), listCode(lang, albumID, page, db));
                                       }
                                       catch (Exception e)
                                       {
-                                          s += XML.HandleBody(e.Message, string.Empty);
+                                          html += XML.HandleBody(e.Message, string.Empty);
                                       }
                                       break;
-                default             : s += XML.HandleBody(string.Empty, listCode(lang, albumID, page, db));
+                default             : html += XML.HandleBody(string.Empty, listCode(lang, albumID, page, db));
                                       break;
             }
-            return s;
+            return html;
         }
 
         //*******************************************************
@@ -338,11 +338,11 @@ namespace Eldatra.Sub.Manage.Handle.Class
             }
             arrleft.Add(string.Empty);
             arrright.Add(Elements.Button(string.Empty, string.Empty, lang["ButtonReverse"].ToString(), "javascript:System.SelectAll(this.form);") + Elements.Button(string.Empty, string.Empty, lang["ButtonDelete"].ToString(), "javascript:System.Photo.Delete(" + albumID.ToString() + ", System.Get.CheckBoxValue('sysPhotoItemCheckBox'));") + Elements.Button(string.Empty, "reset", lang["ButtonReset"].ToString(), string.Empty));
-            string HTML = Elements.Caption(lang["PlusPhoto"].ToString());
-            HTML += Elements.Body(string.Empty, string.Empty, string.Empty, "post", arrleft, arrright, lang["ErrorArray"].ToString());
-            HTML += Elements.UploadBody("sysFilesUploadForm", "sysFilesUpload", lang["UploadPhoto"].ToString(), "Handle.aspx?Class=Upload&Mode=Photo&Job=Post&AlbumID=" + albumID.ToString() + "&StateID=sysUploadFilesList", "hiddenFilesUploadTarget", lang["ButtonUpload"].ToString());
-            HTML += Function.GetPages(Function.IntParse(db.ExecuteScalar("SELECT COUNT(*) FROM [" + Core.T_Photo + "]" + where)), p, num, "javascript:System.Photo.SelectPage('" + albumID.ToString() + "', '{P}');");
-            return HTML;
+            string html = Elements.Caption(lang["PlusPhoto"].ToString());
+            html += Elements.Body(string.Empty, string.Empty, string.Empty, "post", arrleft, arrright, lang["ErrorArray"].ToString());
+            html += Elements.UploadBody("sysFilesUploadForm", "sysFilesUpload", lang["UploadPhoto"].ToString(), "Handle.aspx?Class=Upload&Mode=Photo&Job=Post&AlbumID=" + albumID.ToString() + "&StateID=sysUploadFilesList", "hiddenFilesUploadTarget", lang["ButtonUpload"].ToString());
+            html += Function.GetPages(Function.IntParse(db.ExecuteScalar("SELECT COUNT(*) FROM [" + Core.T_Photo + "]" + where)), p, num, "javascript:System.Photo.SelectPage('" + albumID.ToString() + "', '{P}');");
+            return html;
         }
 
         /// <summary>
