@@ -12,21 +12,21 @@ namespace Eldatra.Sub.Manage.Handle.Class
     {
         public static string Display(MyLanguageHashtable lang, MyDatabase db)
         {
-            string o = string.Empty;
+            string html = string.Empty;
             switch (Function.GET("Mode"))
             {
                 case "Post":
-                    o = Post(lang, Function.IntParse(Function.GET("ID")), db);
+                    html = Post(lang, Function.IntParse(Function.GET("ID")), db);
                     break;
                 default:
-                    o = List(lang, Function.IntParse(Function.GET("Page")), db);
+                    html = List(lang, Function.IntParse(Function.GET("Page")), db);
                     break;
             }
             if (Function.GET("Job") != string.Empty)
             {
                 MyCache.RemoveByPattern("(Append_Fellows|This_Fellows|System_Statistics_(.*))");
             }
-            return o;
+            return html;
         }
         private static string Post(MyLanguageHashtable lang, int linkID, MyDatabase db)
         {
@@ -42,7 +42,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
                 }
             }
             #endregion
-            string o = string.Empty;
+            string html = string.Empty;
             string msg;
 
             if (Function.GET("Job") == "Post")
@@ -73,7 +73,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
                     #endregion
                     if (msg != string.Empty)
                     {
-                        o = o + XML.HandleBody(msg, string.Empty);
+                        html = html + XML.HandleBody(msg, string.Empty);
                     }
                     else
                     {
@@ -85,13 +85,13 @@ namespace Eldatra.Sub.Manage.Handle.Class
                             sql = sql + "INSERT INTO [" + Core.T_Fellow + "] ([flw_Name], [flw_URL], [flw_Explain], [flw_Style], [flw_Sorting], [flw_IsIndex], [flw_Verify]) VALUES ('" + Function.SQLiteEncode(name) + "', '" + Function.SQLiteEncode(url) + "', '" + Function.SQLiteEncode(explain) + "', '" + Function.SQLiteEncode(style) + "', " + sorting + ", " + isIndex + ", " + verify + ");";
                         sql = sql + Core.GetStatisticsSQL;
                         db.ExecuteNonQuery(sql);
-                        o = o + XML.HandleBody(lang["SuccessLinkSave"].ToString(), listCode(lang, 0, db));
+                        html = html + XML.HandleBody(lang["SuccessLinkSave"].ToString(), listCode(lang, 0, db));
                         #endregion
                     }
                 }
                 catch (Exception e)
                 {
-                    o = o + XML.HandleBody(e.Message, string.Empty);
+                    html = html + XML.HandleBody(e.Message, string.Empty);
                 }
             }
             else
@@ -118,13 +118,13 @@ namespace Eldatra.Sub.Manage.Handle.Class
 
                 msg = Elements.Caption(lang["InsertLink"].ToString());
                 msg = msg + Elements.Body(string.Empty, string.Empty, string.Empty, "post", title, control, lang["ErrorArray"].ToString());
-                o = o + XML.HandleBody(string.Empty, msg);
+                html = html + XML.HandleBody(string.Empty, msg);
             }
-            return o;
+            return html;
         }
         private static string List(MyLanguageHashtable lang, int page, MyDatabase db)
         {
-            string o = string.Empty;
+            string html = string.Empty;
 
             switch (Function.GET("Job"))
             {
@@ -142,19 +142,19 @@ namespace Eldatra.Sub.Manage.Handle.Class
                         sql = sql + "DELETE FROM [" + Core.T_Fellow + "] WHERE [flw_ID] IN (" + string.Join(",", ids.ToArray()) + ");";
                         sql = sql + Core.GetStatisticsSQL;
                         int ret = db.ExecuteNonQuery(sql);
-                        o = o + XML.HandleBody(string.Format(lang["SuccessFellowDelete"].ToString(), ret), listCode(lang, page, db));
+                        html = html + XML.HandleBody(string.Format(lang["SuccessFellowDelete"].ToString(), ret), listCode(lang, page, db));
                     }
                     catch (Exception e)
                     {
-                        o = o + XML.HandleBody(e.Message, string.Empty);
+                        html = html + XML.HandleBody(e.Message, string.Empty);
                     }
                     break;
                 default:
-                    o = o + XML.HandleBody(string.Empty, listCode(lang, page, db));
+                    html = html + XML.HandleBody(string.Empty, listCode(lang, page, db));
                     break;
             }
 
-            return o;
+            return html;
         }
         private static string listCode(MyLanguageHashtable lang, int page, MyDatabase db)
         {
@@ -168,8 +168,8 @@ namespace Eldatra.Sub.Manage.Handle.Class
             int startIndex = (nPage - 1) * PageSize;
 
             #endregion
-            ArrayList td = new ArrayList();
-            ArrayList tr = new ArrayList();
+            ArrayList labelArray = new ArrayList();
+            ArrayList inputArray = new ArrayList();
             #region 处理
 
             string sqlWhere = string.Empty;
@@ -181,7 +181,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
 
             foreach (DataRow dr in db.GetDS("SELECT * FROM [" + Core.T_Fellow + "]" + sqlWhere + " ORDER BY [flw_Sorting] ASC", startIndex, PageSize, Core.T_Fellow).Tables[Core.T_Fellow].Rows)
             {
-                td.Add(Elements.CheckBox("sysFellowItemCheckBox_" + dr["flw_ID"], "sysFellowItemCheckBox", dr["flw_ID"].ToString(), string.Empty, false, false, string.Empty));
+                labelArray.Add(Elements.CheckBox("sysFellowItemCheckBox_" + dr["flw_ID"], "sysFellowItemCheckBox", dr["flw_ID"].ToString(), string.Empty, false, false, string.Empty));
                 string style = string.Empty;
                 if (Function.IntParse(dr["flw_IsIndex"]) != 0)
                 {
@@ -191,7 +191,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
                 {
                     style += style != string.Empty ? " sysRed" : "sysRed";
                 }
-                tr.Add(
+                inputArray.Add(
                     Elements.Href("javascript:System.Fellow.Edit(" + dr["flw_ID"] + ");",
                     style == string.Empty
                     ? Function.HTMLEncode(dr["flw_Name"].ToString())
@@ -201,14 +201,14 @@ namespace Eldatra.Sub.Manage.Handle.Class
             }
 
             #endregion
-            td.Add(string.Empty);
-            tr.Add(Elements.Button(string.Empty, string.Empty, lang["ButtonReverse"].ToString(), "javascript:System.SelectAll(this.form);") + Elements.Button(string.Empty, string.Empty, lang["ButtonDelete"].ToString(), "javascript:System.Fellow.Delete(System.Get.CheckBoxValue(\'sysFellowItemCheckBox\'));") + Elements.Button(string.Empty, "reset", lang["ButtonReset"].ToString(), string.Empty));
+            labelArray.Add(string.Empty);
+            inputArray.Add(Elements.Button(string.Empty, string.Empty, lang["ButtonReverse"].ToString(), "javascript:System.SelectAll(this.form);") + Elements.Button(string.Empty, string.Empty, lang["ButtonDelete"].ToString(), "javascript:System.Fellow.Delete(System.Get.CheckBoxValue(\'sysFellowItemCheckBox\'));") + Elements.Button(string.Empty, "reset", lang["ButtonReset"].ToString(), string.Empty));
 
-            string o = Elements.Caption(lang["ControlLink"].ToString());
-            o = o + Elements.Body(string.Empty, string.Empty, string.Empty, "post", td, tr, lang["ErrorArray"].ToString());
-            o = o + Function.GetPages(Function.IntParse(db.ExecuteScalar("SELECT COUNT(*) FROM [" + Core.T_Fellow + "]" + sqlWhere)), nPage, PageSize, "javascript:System.Fellow.SelectPage(\'{P}');");
+            string html = Elements.Caption(lang["ControlLink"].ToString());
+            html = html + Elements.Body(string.Empty, string.Empty, string.Empty, "post", labelArray, inputArray, lang["ErrorArray"].ToString());
+            html = html + Function.GetPages(Function.IntParse(db.ExecuteScalar("SELECT COUNT(*) FROM [" + Core.T_Fellow + "]" + sqlWhere)), nPage, PageSize, "javascript:System.Fellow.SelectPage(\'{P}');");
 
-            return o;
+            return html;
         }
 
     }

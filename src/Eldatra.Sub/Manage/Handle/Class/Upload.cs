@@ -16,26 +16,26 @@ namespace Eldatra.Sub.Manage.Handle.Class
         /// <returns></returns>
         public static string Display(MyLanguageHashtable lang, MyDatabase db)
         {
-            string o = string.Empty;
+            string html = string.Empty;
             switch (Function.GET("Mode"))
             {
                 case "Photo":
-                    o = UpPhoto(lang, Function.IntParse(Function.GET("AlbumID")), Function.GET("StateID"), db);
+                    html = UpPhoto(lang, Function.IntParse(Function.GET("AlbumID")), Function.GET("StateID"), db);
                     break;
                 default:
-                    o = Post(lang, Function.GET("EditorID"), Function.GET("StateID"), db);
+                    html = Post(lang, Function.GET("EditorID"), Function.GET("StateID"), db);
                     break;
             }
-            return o;
+            return html;
         }
         private static string UpPhoto(MyLanguageHashtable lang, int albumID, string stateID, MyDatabase db)
         {
-            string o = string.Empty;
+            string html = string.Empty;
             if (Function.GET("Job") == "Post")
             {
                 try
                 {
-                    MyHashtable myHashtable = Core.GetConfig;
+                    MyHashtable config = Core.GetConfig;
                     MyHashtable setting = Core.GetSetting(db);
                     HttpFileCollection files = HttpContext.Current.Request.Files;
                     for (int i = 0; i < files.Count; i++)
@@ -44,17 +44,17 @@ namespace Eldatra.Sub.Manage.Handle.Class
                         {
                             if (files[i] != null && files[i].ContentLength > 0)
                             {
-                                string appPath = myHashtable["AppPath"].ToString() + "Attach/Photo/" + DateTime.Now.ToString("yyyyMM") + "/";
+                                string appPath = config["AppPath"].ToString() + "Attach/Photo/" + DateTime.Now.ToString("yyyyMM") + "/";
                                 if (!Directory.Exists(HttpContext.Current.Server.MapPath(appPath)))
                                 {
                                     Directory.CreateDirectory(HttpContext.Current.Server.MapPath(appPath));
                                 }
                                 string fileName = Function.GetBaseName(files[i].FileName);
-                                string nfileName = DateTime.Now.Ticks + "_" + Function.GetBaseName(files[i].FileName);
-                                string fileExt = Path.GetExtension(nfileName);
+                                string newFileName = DateTime.Now.Ticks + "_" + Function.GetBaseName(files[i].FileName);
+                                string fileExt = Path.GetExtension(newFileName);
                                 if (CheckIsImage(fileExt))
                                 {
-                                    string filepath = appPath + nfileName;
+                                    string filepath = appPath + newFileName;
                                     int wmSeat = Function.IntParse(setting["WMSeat"]);
                                     files[i].SaveAs(HttpContext.Current.Server.MapPath(filepath + (wmSeat > 0 ? ".tmp" : string.Empty)));
                                     if (wmSeat > 0)
@@ -65,59 +65,59 @@ namespace Eldatra.Sub.Manage.Handle.Class
                                     {
                                         string param = string.Empty;
                                         param = param + "window.parent.document.getElementById(\"" + ScriptString(stateID) + "\").innerHTML+=\"<a href=\\\"" + HtmlScriptString(filepath) + "\\\" target=\\\"_blank\\\">" + HtmlScriptString(fileName) + "</a><br/>\";";
-                                        o = o + Elements.Script(param);
+                                        html = html + Elements.Script(param);
                                     }
                                     db.ExecuteNonQuery("INSERT INTO [" + Core.T_Photo + "] ([pht_AlbumID], [pht_Name], [pht_Path], [pht_Publish], [pht_Verify]) VALUES (" + albumID + ", \'" + Function.SQLiteEncode(fileName) + "\', \'" + Function.SQLiteEncode(filepath) + "\', \'" + Function.GetNow() + "\', " + Function.IntParse(Core.GetSetting(db)["PlusPhotoAutoVerify"]) + ")");
-                                    o = o + Elements.Script("alert(\"" + ScriptString(string.Format(lang["SuccessFilesUpload"].ToString(), fileName)) + "\");");
+                                    html = html + Elements.Script("alert(\"" + ScriptString(string.Format(lang["SuccessFilesUpload"].ToString(), fileName)) + "\");");
                                 }
                                 else
                                 {
-                                    o = o + Elements.Script("alert(\"" + lang["FailureUploadFileType"].ToString() + "\");");
+                                    html = html + Elements.Script("alert(\"" + lang["FailureUploadFileType"].ToString() + "\");");
                                 }
                             }
                             else
                             {
-                                o = o + Elements.Script("alert(\"" + lang["FailureUploadFileLength"].ToString() + "\");");
+                                html = html + Elements.Script("alert(\"" + lang["FailureUploadFileLength"].ToString() + "\");");
                             }
                         }
                         else
                         {
-                            o = o + Elements.Script("alert(\"" + lang["FailureUploadAlbum"].ToString() + "\");");
+                            html = html + Elements.Script("alert(\"" + lang["FailureUploadAlbum"].ToString() + "\");");
                         }
                     }
                 }
                 catch (Exception e)
                 {
-                    o = o + Elements.Script("alert(\"" + ScriptString(e.Message) + "\");");
+                    html = html + Elements.Script("alert(\"" + ScriptString(e.Message) + "\");");
                 }
             }
-            return Elements.NewPage(o);
+            return Elements.NewPage(html);
         }
         private static string Post(MyLanguageHashtable lang, string editorID, string stateID, MyDatabase db)
         {
-            string o = string.Empty;
+            string html = string.Empty;
             if (Function.GET("Job") == "Post")
             {
                 try
                 {
-                    MyHashtable myHashtable = Core.GetConfig;
+                    MyHashtable config = Core.GetConfig;
                     MyHashtable setting = Core.GetSetting(db);
                     HttpFileCollection files = HttpContext.Current.Request.Files;
                     for (int i = 0; i < files.Count; i++)
                     {
                         if (files[i] != null && files[i].ContentLength > 0)
                         {
-                            string appPath = myHashtable["AppPath"].ToString() + "Attach/Matter/" + DateTime.Now.ToString("yyyyMM") + "/";
+                            string appPath = config["AppPath"].ToString() + "Attach/Matter/" + DateTime.Now.ToString("yyyyMM") + "/";
                             if (!Directory.Exists(HttpContext.Current.Server.MapPath(appPath)))
                             {
                                 Directory.CreateDirectory(HttpContext.Current.Server.MapPath(appPath));
                             }
                             string fileName = Function.GetBaseName(files[i].FileName);
-                            string nfileName = DateTime.Now.Ticks + "_" + Function.GetBaseName(files[i].FileName);
-                            string fileExt = Path.GetExtension(nfileName);
+                            string newFileName = DateTime.Now.Ticks + "_" + Function.GetBaseName(files[i].FileName);
+                            string fileExt = Path.GetExtension(newFileName);
                             if (CheckFileExt(fileExt, setting))
                             {
-                                string filepath = appPath + nfileName;
+                                string filepath = appPath + newFileName;
                                 int wmSeat = Function.IntParse(setting["WMSeat"]);
 
                                 if (CheckIsImage(fileExt) && wmSeat > 0)
@@ -156,7 +156,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
                                         param = param + HtmlScriptString(fileName) + " (" + string.Format(lang["UploadFileSize"].ToString(), files[i].ContentLength) + ")";
                                     }
                                     param = param + "<br/>\";";
-                                    o = o + Elements.Script(param);
+                                    html = html + Elements.Script(param);
                                 }
 
                                 string sql = string.Empty;
@@ -164,25 +164,25 @@ namespace Eldatra.Sub.Manage.Handle.Class
                                 sql = sql + Core.GetStatisticsSQL;
                                 db.ExecuteNonQuery(sql);
 
-                                o = o + Elements.Script("alert(\"" + ScriptString(string.Format(lang["SuccessFilesUpload"].ToString(), fileName)) + "\");");
+                                html = html + Elements.Script("alert(\"" + ScriptString(string.Format(lang["SuccessFilesUpload"].ToString(), fileName)) + "\");");
                             }
                             else
                             {
-                                o = o + Elements.Script("alert(\"" + lang["FailureUploadFileType"].ToString() + "\");");
+                                html = html + Elements.Script("alert(\"" + lang["FailureUploadFileType"].ToString() + "\");");
                             }
                         }
                         else
                         {
-                            o = o + Elements.Script("alert(\"" + lang["FailureUploadFileLength"].ToString() + "\");");
+                            html = html + Elements.Script("alert(\"" + lang["FailureUploadFileLength"].ToString() + "\");");
                         }
                     }
                 }
                 catch (Exception e)
                 {
-                    o = o + Elements.Script("alert(\"" + ScriptString(e.Message) + "\");");
+                    html = html + Elements.Script("alert(\"" + ScriptString(e.Message) + "\");");
                 }
             }
-            return Elements.NewPage(o);
+            return Elements.NewPage(html);
         }
         /// <summary>
         /// 检查上传文件类型
