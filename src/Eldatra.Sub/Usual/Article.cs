@@ -34,7 +34,7 @@ namespace Eldatra.Sub.Usual
 		/// <param name="db">数据连接参数</param>
 		private static void DisplayView( string label, int id, MyDatabase db )
 		{
-			MyHashtable go = Core.GetSetting( db );
+			MyHashtable setting = Core.GetSetting( db );
 			string xml = string.Empty;
 
 			xml += "<This.Article>\n";
@@ -77,9 +77,9 @@ namespace Eldatra.Sub.Usual
 				break;
 			}
 			xml += "</This.Article>\n";
-			xml += Global.GetComment( id, 0, go, db );
+			xml += Global.GetComment( id, 0, setting, db );
 			xml += "<This.Title><![CDATA[" + articleTitle + "]]></This.Title>\n";
-			Template tpl = new Template( "Theme/" + Function.ObjectToString( go["Theme"] ) + "/Article_View.xsl" );
+			Template tpl = new Template( "Theme/" + Function.ObjectToString( setting["Theme"] ) + "/Article_View.xsl" );
 			tpl.Print( Global.GetXML( xml, db ), false );
 		}
 
@@ -89,7 +89,7 @@ namespace Eldatra.Sub.Usual
 		/// <param name="db">数据连接参数</param>
 		private static void DisplayList( string categoryLabel, int categoryID, string searchKey, string tag, int pageNum, MyDatabase db )
 		{
-			MyHashtable go = Core.GetSetting( db );
+			MyHashtable setting = Core.GetSetting( db );
 			string appPath = Function.ObjectToString( Core.GetConfig["AppPath"] );
 			int page = 0;
 			try
@@ -103,7 +103,7 @@ namespace Eldatra.Sub.Usual
 			{
 				page = 1;
 			}
-			int articleNum = Function.IntParse( go["ArticleNum"] );
+			int articleNum = Function.IntParse( setting["ArticleNum"] );
 			if ( articleNum < 1 )
 			{
 				articleNum = 1;
@@ -175,21 +175,21 @@ namespace Eldatra.Sub.Usual
 			{
 				url = appPath + "Category/0/{P}.aspx";
 			}
-			object t;
+			object count;
 			if ( MyCache.Get( "This_Articles_Pages_" + categoryLabel + "_" + categoryID + "_" + searchKey + "_" + tag + "_" + pageNum ) is object )
 			{
-				t = MyCache.Get( "This_Articles_Pages_" + categoryLabel + "_" + categoryID + "_" + searchKey + "_" + tag + "_" + pageNum );
+				count = MyCache.Get( "This_Articles_Pages_" + categoryLabel + "_" + categoryID + "_" + searchKey + "_" + tag + "_" + pageNum );
 			}
 			else
 			{
-				t = db.ExecuteScalar( "SELECT COUNT(*) FROM [" + Core.T_Article + "] LEFT JOIN [" + Core.T_Category + "] ON (" + Core.T_Article + ".art_CategoryID = " + Core.T_Category + ".cate_ID)" + condition );
-				MyCache.Insert( "This_Articles_Pages_" + categoryLabel + "_" + categoryID + "_" + searchKey + "_" + tag + "_" + pageNum, t );
+				count = db.ExecuteScalar( "SELECT COUNT(*) FROM [" + Core.T_Article + "] LEFT JOIN [" + Core.T_Category + "] ON (" + Core.T_Article + ".art_CategoryID = " + Core.T_Category + ".cate_ID)" + condition );
+				MyCache.Insert( "This_Articles_Pages_" + categoryLabel + "_" + categoryID + "_" + searchKey + "_" + tag + "_" + pageNum, count );
 			}
-			xml += Function.GetPagesToXML( Function.IntParse( t ), page, articleNum, url );
+			xml += Function.GetPagesToXML( Function.IntParse( count ), page, articleNum, url );
 			xml += "</Pages>\n";
 
 			xml += "</This.Articles>\n";
-			Template tpl = new Template( "Theme/" + Function.ObjectToString( go["Theme"] ) + "/Article_List.xsl" );
+			Template tpl = new Template( "Theme/" + Function.ObjectToString( setting["Theme"] ) + "/Article_List.xsl" );
 			tpl.Print( Global.GetXML( xml, db ), false );
 		}
 	}

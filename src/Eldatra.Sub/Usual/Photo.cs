@@ -24,7 +24,7 @@ namespace Eldatra.Sub.Usual
         }
         private static void PhotoList(int id, int pageNum, MyDatabase db)
         {
-            MyHashtable config = Core.GetSetting(db);
+            MyHashtable setting = Core.GetSetting(db);
             string appPath = Function.ObjectToString(Core.GetConfig["AppPath"]);
             int page = 0;
             try
@@ -39,12 +39,12 @@ namespace Eldatra.Sub.Usual
             {
                 page = 1;
             }
-            int pageSize = Function.IntParse(config["PlusPhotoNum"]);
+            int pageSize = Function.IntParse(setting["PlusPhotoNum"]);
             if (pageSize < 1)
             {
                 pageSize = 1;
             }
-            int ptopIndex = (page - 1) * pageSize;
+            int startIndex = (page - 1) * pageSize;
             string strResult = string.Empty;
             strResult += "<This.Photos>\n";
             string strWhere = string.Empty;
@@ -53,7 +53,7 @@ namespace Eldatra.Sub.Usual
             DataRowCollection Rows = MyCache.Get("This_Photos_List_" + id + "_" + pageNum) as DataRowCollection;
             if (Rows == null)
             {
-                Rows = db.GetDS("SELECT * FROM [" + Core.T_Photo + "] LEFT JOIN [" + Core.T_Album + "] ON (" + Core.T_Photo + ".pht_AlbumID = " + Core.T_Album + ".abm_ID)" + strWhere + " ORDER BY " + Core.T_Photo + ".pht_Publish DESC", ptopIndex, pageSize, Core.T_Photo).Tables[Core.T_Photo].Rows;
+                Rows = db.GetDS("SELECT * FROM [" + Core.T_Photo + "] LEFT JOIN [" + Core.T_Album + "] ON (" + Core.T_Photo + ".pht_AlbumID = " + Core.T_Album + ".abm_ID)" + strWhere + " ORDER BY " + Core.T_Photo + ".pht_Publish DESC", startIndex, pageSize, Core.T_Photo).Tables[Core.T_Photo].Rows;
                 MyCache.Insert("This_Photos_List_" + id + "_" + pageNum, Rows);
             }
             foreach (DataRow Row in Rows)
@@ -84,12 +84,12 @@ namespace Eldatra.Sub.Usual
             strResult += "</This.Photos>\n";
             strResult += "<This.Title><![CDATA[" + title + "]]></This.Title>\n";
             MyCache.Insert("This_Photos_" + id + "_" + pageNum, strResult);
-            Template temp = new Template("Theme/" + Function.ObjectToString(config["Theme"]) + "/Photo_List.xsl");
-            temp.Print(Global.GetXML(strResult, db), false);
+            Template tpl = new Template("Theme/" + Function.ObjectToString(setting["Theme"]) + "/Photo_List.xsl");
+            tpl.Print(Global.GetXML(strResult, db), false);
         }
         private static void AlbumList(MyLanguageHashtable lang, MyDatabase db)
         {
-            MyHashtable config = Core.GetSetting(db);
+            MyHashtable setting = Core.GetSetting(db);
             string strAlbums = (String)MyCache.Get("This_Albums");
             if (strAlbums == null)
             {
@@ -110,8 +110,8 @@ namespace Eldatra.Sub.Usual
                 strAlbums += "</This.Albums>\n";
                 MyCache.Insert("This_Albums", strAlbums);
             }
-            Template temp = new Template("Theme/" + Function.ObjectToString(config["Theme"]) + "/Photo_Album.xsl");
-            temp.Print(Global.GetXML(strAlbums, db), false);
+            Template tpl = new Template("Theme/" + Function.ObjectToString(setting["Theme"]) + "/Photo_Album.xsl");
+            tpl.Print(Global.GetXML(strAlbums, db), false);
         }
     }
 }

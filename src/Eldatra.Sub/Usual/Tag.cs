@@ -19,7 +19,7 @@ namespace Eldatra.Sub.Usual {
 		/// <param name="lang">MyLanguageHashtable</param>
 		private static void DisplayList(MyLanguageHashtable lang, MyDatabase db) {
 			// Cache
-			MyHashtable conf = Core.GetSetting(db);
+			MyHashtable setting = Core.GetSetting(db);
 			string strXml = (string)MyCache.Get("This_Tags");
 			if (strXml == null) {
 				strXml = string.Empty;
@@ -35,8 +35,8 @@ namespace Eldatra.Sub.Usual {
 				MyCache.Insert("This_Tags", strXml);
 			}
 			// Main
-			Template xsltP = new Template("Theme/" + Function.ObjectToString(conf["Theme"]) + "/Tag_List.xsl");
-			xsltP.Print(Global.GetXML(strXml, db), false);
+			Template tpl = new Template("Theme/" + Function.ObjectToString(setting["Theme"]) + "/Tag_List.xsl");
+			tpl.Print(Global.GetXML(strXml, db), false);
 		}
 
 	}

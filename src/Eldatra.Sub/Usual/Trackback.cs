@@ -27,10 +27,10 @@ namespace Eldatra.Sub.Usual
 
         private static String Post(String label, Int32 id, MyLanguageHashtable lang, MyDatabase db)
         {
-            MyHashtable Config = Core.GetSetting(db);
+            MyHashtable setting = Core.GetSetting(db);
             String error = String.Empty;
 
-            if (Function.IntParse(Config["SwitchTrackback"]) != 0)
+            if (Function.IntParse(setting["SwitchTrackback"]) != 0)
             {
                 Int32 article = (label != String.Empty ? Function.IntParse(db.ExecuteScalar("SELECT [art_ID] FROM [" + Core.T_Article + "] WHERE [art_Label] = '" + Function.SQLiteEncode(label) + "'")) : id);
                 String title = Function.POST("title"),
@@ -49,9 +49,9 @@ namespace Eldatra.Sub.Usual
                     excerpt = excerpt.Substring(0, 252) + "...";
 
                 //高级验证
-                if (Function.ObjectToString(Config["Filter"]) != String.Empty)
+                if (Function.ObjectToString(setting["Filter"]) != String.Empty)
                 {
-                    foreach (String spam in Function.ObjectToString(Config["Filter"]).Split(','))
+                    foreach (String spam in Function.ObjectToString(setting["Filter"]).Split(','))
                     {
                         if (spam != String.Empty && excerpt.Contains(spam))
                             error = error.Replace(lang["FailureFilter"].ToString(), String.Empty) + lang["FailureFilter"].ToString();
@@ -63,7 +63,7 @@ namespace Eldatra.Sub.Usual
                     error += lang["TrackBackNoBlogName"].ToString();
 
                 //过滤器
-                String filter = Function.ObjectToString(Config["Filter"]);
+                String filter = Function.ObjectToString(setting["Filter"]);
                 if (filter != String.Empty)
                 {
                     String isFilter = String.Empty;
@@ -81,7 +81,7 @@ namespace Eldatra.Sub.Usual
                 //开始向数据库发送交互信号
                 if (error == String.Empty)
                 {
-                    Comment.Insert(article, blogName, title, String.Empty, url, excerpt, 1, Function.IntParse(Config["AutoVerifyTrackback"]), db);
+                    Comment.Insert(article, blogName, title, String.Empty, url, excerpt, 1, Function.IntParse(setting["AutoVerifyTrackback"]), db);
                     MyCache.RemoveByPattern("(Append_Comments|Feed_Comments|This_Article_(.*)|System_Statistics_(.*)|This_Comments_(.*))");
                 }
             }

@@ -33,7 +33,7 @@ namespace Eldatra.Sub.Usual.Handle.Class
 		/// <returns>XHTML页面代码段</returns>
 		private static string Add(Eldatra.Basic.Provider.MyLanguageHashtable lang, Basic.Provider.MyDatabase db)
 		{
-			Eldatra.Basic.Provider.MyHashtable ht = Eldatra.Basic.Core.GetSetting(db);
+			Eldatra.Basic.Provider.MyHashtable setting = Eldatra.Basic.Core.GetSetting(db);
 			string sBody = string.Empty;
 
 			string sMessage = string.Empty;
@@ -70,8 +70,8 @@ namespace Eldatra.Sub.Usual.Handle.Class
 			string sXML = string.Empty;
 			sXML += "<This.Message><![CDATA[" + sMessage + "]]></This.Message>\n";
 			sXML += "<This.Content><![CDATA[]]></This.Content>\n";
-			Eldatra.Basic.Provider.Template temple = new Eldatra.Basic.Provider.Template("Theme/" + Eldatra.Basic.Function.ObjectToString(ht["Theme"]) + "/XML/Fellow_Add.xsl");
-			sBody = temple.GetContent(Global.GetXML(sXML, db), false);
+			Eldatra.Basic.Provider.Template tpl = new Eldatra.Basic.Provider.Template("Theme/" + Eldatra.Basic.Function.ObjectToString(setting["Theme"]) + "/XML/Fellow_Add.xsl");
+			sBody = tpl.GetContent(Global.GetXML(sXML, db), false);
 
 			return sBody;
 		}
