@@ -198,17 +198,17 @@ namespace Eldatra.Sub.Manage
             oServerList.Add(lang["BrowserData"].ToString());
             oServerList.Add(lang["CookieData"].ToString());
             //数组值
-            ArrayList lAreaValue = new ArrayList();
-            lAreaValue.Add(HttpContext.Current.Server.MachineName);
-            lAreaValue.Add(Function.GetServerOS);
-            lAreaValue.Add(Function.GetServerRunTime(lang["RunTimeFormat"].ToString()));
-            lAreaValue.Add(HttpContext.Current.Server.ScriptTimeout.ToString());
-            lAreaValue.Add(HttpContext.Current.Server.MapPath("~"));
-            lAreaValue.Add(HttpContext.Current.Response.HeaderEncoding.EncodingName + " (" + HttpContext.Current.Response.HeaderEncoding.CodePage.ToString() + ")");
-            lAreaValue.Add(HttpContext.Current.Request.Browser.Browser + " " + HttpContext.Current.Request.Browser.Version);
-            lAreaValue.Add(HttpContext.Current.Request.Browser.Cookies ? lang["CookieSupport"].ToString() : lang["CookieNotSupport"].ToString());
+            ArrayList oServerValue = new ArrayList();
+            oServerValue.Add(HttpContext.Current.Server.MachineName);
+            oServerValue.Add(Function.GetServerOS);
+            oServerValue.Add(Function.GetServerRunTime(lang["RunTimeFormat"].ToString()));
+            oServerValue.Add(HttpContext.Current.Server.ScriptTimeout.ToString());
+            oServerValue.Add(HttpContext.Current.Server.MapPath("~"));
+            oServerValue.Add(HttpContext.Current.Response.HeaderEncoding.EncodingName + " (" + HttpContext.Current.Response.HeaderEncoding.CodePage.ToString() + ")");
+            oServerValue.Add(HttpContext.Current.Request.Browser.Browser + " " + HttpContext.Current.Request.Browser.Version);
+            oServerValue.Add(HttpContext.Current.Request.Browser.Cookies ? lang["CookieSupport"].ToString() : lang["CookieNotSupport"].ToString());
             //基本信息表
-            sXML += Global.Control.Elements.Body(String.Empty, String.Empty, String.Empty, String.Empty, oServerList, lAreaValue, lang["ErrorArray"].ToString());
+            sXML += Global.Control.Elements.Body(String.Empty, String.Empty, String.Empty, String.Empty, oServerList, oServerValue, lang["ErrorArray"].ToString());
 
             return sXML;
         }

@@ -368,17 +368,17 @@ namespace Eldatra.Sub.Manage.Handle.Class
             {
                 formTitle.Add(Elements.CheckBox("sysArticleItemCheckBox_" + dr["art_ID"].ToString(), "sysArticleItemCheckBox", dr["art_ID"].ToString(), string.Empty, false, false, string.Empty));
 
-                string title = string.Empty;
+                string style = string.Empty;
                 if (Function.IntParse(dr["art_Put"]) != 0)
                 {
-                    title = title + "sysBold";
+                    style = style + "sysBold";
                 }
                 if (Function.IntParse(dr["art_Verify"]) == 0)
                 {
-                    title = title + (title != string.Empty ? " sysRed" : "sysRed");
+                    style = style + (style != string.Empty ? " sysRed" : "sysRed");
                 }
 
-                formContent.Add(Elements.Href("javascript:System.Article.SelectPage(" + dr["cate_ID"].ToString() + ", '', 1);", "[" + dr["cate_Name"].ToString() + "]", string.Empty, false) + " " + Elements.Href("javascript:System.Article.Edit(" + dr["art_ID"].ToString() + ");", title != string.Empty ? "<span class=\"" + title + "\">" + Function.HTMLEncode(dr["art_Title"].ToString()) + "</span>" : Function.HTMLEncode(dr["art_Title"].ToString()), Function.HTMLEncode(dr["art_Title"].ToString()), false) + " (" + Function.HTMLEncode(dr["art_Publish"].ToString()) + ")");
+                formContent.Add(Elements.Href("javascript:System.Article.SelectPage(" + dr["cate_ID"].ToString() + ", '', 1);", "[" + dr["cate_Name"].ToString() + "]", string.Empty, false) + " " + Elements.Href("javascript:System.Article.Edit(" + dr["art_ID"].ToString() + ");", style != string.Empty ? "<span class=\"" + style + "\">" + Function.HTMLEncode(dr["art_Title"].ToString()) + "</span>" : Function.HTMLEncode(dr["art_Title"].ToString()), Function.HTMLEncode(dr["art_Title"].ToString()), false) + " (" + Function.HTMLEncode(dr["art_Publish"].ToString()) + ")");
             }
             #endregion
 

@@ -141,9 +141,9 @@ namespace Eldatra.Sub.Manage.Handle.Class {
             foreach (DataRow dr in db.GetDS("SELECT * FROM [" + Core.T_User + "] ORDER BY [usr_ID] DESC", pageOffset, pageSize, Core.T_User).Tables[Core.T_User].Rows) {
                 tempCaption.Add(Elements.CheckBox("sysUserItemCheckBox_" + dr["usr_ID"].ToString(), "sysUserItemCheckBox", dr["usr_ID"].ToString(), string.Empty, false, Function.IntParse(Function.CookieGet("Manager_ID")) == Function.IntParse(dr["usr_ID"]), string.Empty));
 
-                string shtitlecss = string.Empty;
-                if (Function.IntParse(dr["usr_Verify"]) == 0) { shtitlecss += "sysRed"; }
-                tempItems.Add(Elements.Href("javascript:System.User.Edit(" + dr["usr_ID"].ToString() + ");", (shtitlecss != string.Empty) ? "<span class=\"" + shtitlecss + "\">" + Function.HTMLEncode(dr["usr_Name"].ToString()) + "</span>" : Function.HTMLEncode(dr["usr_Name"].ToString()), Function.HTMLEncode(dr["usr_Name"].ToString()), false) + " (" + Function.HTMLEncode(dr["usr_UID"].ToString()) + ", " + Function.HTMLEncode(dr["usr_LastEnter"].ToString()) + ", " + Function.HTMLEncode(dr["usr_LastIP"].ToString()) + ")");
+                string style = string.Empty;
+                if (Function.IntParse(dr["usr_Verify"]) == 0) { style += "sysRed"; }
+                tempItems.Add(Elements.Href("javascript:System.User.Edit(" + dr["usr_ID"].ToString() + ");", (style != string.Empty) ? "<span class=\"" + style + "\">" + Function.HTMLEncode(dr["usr_Name"].ToString()) + "</span>" : Function.HTMLEncode(dr["usr_Name"].ToString()), Function.HTMLEncode(dr["usr_Name"].ToString()), false) + " (" + Function.HTMLEncode(dr["usr_UID"].ToString()) + ", " + Function.HTMLEncode(dr["usr_LastEnter"].ToString()) + ", " + Function.HTMLEncode(dr["usr_LastIP"].ToString()) + ")");
             }
             tempCaption.Add(string.Empty);
             tempItems.Add(Elements.Button(string.Empty, string.Empty, lang["ButtonReverse"].ToString(), "javascript:System.SelectAll(this.form);") + Elements.Button(string.Empty, string.Empty, lang["ButtonDelete"].ToString(), "javascript:System.User.Delete(System.Get.CheckBoxValue('sysUserItemCheckBox'));") + Elements.Button(string.Empty, "reset", lang["ButtonReset"].ToString(), string.Empty));
