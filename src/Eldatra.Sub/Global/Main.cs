@@ -28,7 +28,7 @@ namespace Eldatra.Sub.Global {
     public static class Upload {
         public static void Display() {
             string _domName = Function.GET("DOM");
-            bool _reload = Function.IntParse(Function.GET("Reload")) == 0 ? false : true;
+            bool _reload = Function.IntParse(Function.GET("Reload")) != 0;
             DisplayControl(_domName, _reload);
         }
         private static void DisplayControl(string domName,bool reload) {

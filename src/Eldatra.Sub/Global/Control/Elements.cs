@@ -126,7 +126,7 @@ namespace Eldatra.Sub.Global.Control {
 			if (link != string.Empty) {
 				xmlBody += "<a href=\"" + link + "\""
 					+ (title != string.Empty ? " title=\"" + title + "\"" : string.Empty)
-					+ (newWindow == true ? " target=\"_blank\"" : string.Empty)
+					+ (newWindow ? " target=\"_blank\"" : string.Empty)
 					+ ">" + txt + "</a>";
 			} else {
 				xmlBody += txt;
@@ -171,7 +171,7 @@ namespace Eldatra.Sub.Global.Control {
 		public static string Radio(string id, string name, string value, string txt, bool isSelected, string attPar) {
 			string body = string.Empty;
 			body += "<label for=\"" + id + "\"><input type=\"radio\" id=\"" + id + "\" name=\"" + name + "\" value=\"" + value + "\" class=\"sysRadio\" " + attPar
-				+ (isSelected == true ? " checked=\"checked\"" : string.Empty)
+				+ (isSelected ? " checked=\"checked\"" : string.Empty)
 				+ "/>" + txt + "</label>";
 			return body;
 		}
@@ -189,8 +189,8 @@ namespace Eldatra.Sub.Global.Control {
 		public static string CheckBox(string id, string name, string value, string txt, bool isSelected, bool isDisabled, string attPar) {
 			string body = string.Empty;
 			body += "<label for=\"" + id + "\"><input type=\"checkbox\" id=\"" + id + "\" name=\"" + name + "\" value=\"" + value + "\" class=\"sysCheckBox\" " + attPar
-				+ (isSelected == true ? " checked=\"checked\"" : string.Empty)
-				+ (isDisabled == true ? " disabled=\"disabled\"" : string.Empty)
+				+ (isSelected ? " checked=\"checked\"" : string.Empty)
+				+ (isDisabled ? " disabled=\"disabled\"" : string.Empty)
 				+ "/>" + txt + "</label>";
 			return body;
 		}

@@ -142,7 +142,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
                         "sysBoardVerify",
                         "0",
                         lang["BoardVerifyFalse"].ToString(),
-                        Function.IntParse(ht["brd_Verify"]) == 0 ? true : false,
+                        Function.IntParse(ht["brd_Verify"]) == 0,
                         string.Empty
                     ) + "&nbsp;&nbsp;" +
                     Elements.Radio(
@@ -150,7 +150,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
                         "sysBoardVerify",
                         "1",
                         lang["BoardVerifyTrue"].ToString(),
-                        Function.IntParse(ht["brd_Verify"]) == 0 ? false : true,
+                        Function.IntParse(ht["brd_Verify"]) != 0,
                         string.Empty
                     )
                 );

@@ -107,7 +107,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
 				tdControls.Add(Elements.Editor("sysCommentReply", Function.ObjectToString(ht["cmt_Reply"]), 0, 200, "Basic"));
 				tdControls.Add(Elements.Radio("sysCommentVerify0", "sysCommentVerify", "0", lang["CommentVerifyFalse"].ToString(), Function.IntParse(ht["cmt_Verify"]) == 0, string.Empty) +
 					"&nbsp;&nbsp;" +
-					Elements.Radio("sysCommentVerify1", "sysCommentVerify", "1", lang["CommentVerifyTrue"].ToString(), !(Function.IntParse(ht["cmt_Verify"]) == 0), string.Empty));
+					Elements.Radio("sysCommentVerify1", "sysCommentVerify", "1", lang["CommentVerifyTrue"].ToString(), Function.IntParse(ht["cmt_Verify"]) != 0, string.Empty));
 				tdControls.Add(Elements.Radio("sysCommentToMail0", "sysCommentToMail", "0", lang["CommentToMailFalse"].ToString(), true, string.Empty) +
 					"&nbsp;&nbsp;" +
 					Elements.Radio("sysCommentToMail1", "sysCommentToMail", "1", lang["CommentToMailTrue"].ToString(), false, string.Empty));

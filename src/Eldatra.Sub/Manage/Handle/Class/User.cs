@@ -81,7 +81,7 @@ namespace Eldatra.Sub.Manage.Handle.Class {
                 Items.Add(Elements.Input("text", "sysUserUID", Function.ObjectToString(oldData["usr_UID"]), 20, 255, string.Empty) + lang["IntroUserUID"].ToString());
                 Items.Add(Elements.Input("text", "sysUserPWD", string.Empty, 30, 255, string.Empty) + lang["IntroUserPWD"].ToString());
                 Items.Add(Elements.Input("text", "sysUserName", Function.ObjectToString(oldData["usr_Name"]), 20, 255, string.Empty) + lang["IntroUserName"].ToString());
-                Items.Add(Elements.Radio("sysUserVerify0", "sysUserVerify", "0", lang["UserVerifyFalse"].ToString(), Function.IntParse(oldData["usr_Verify"]) == 0, string.Empty) + "&nbsp;&nbsp;" + Elements.Radio("sysUserVerify1", "sysUserVerify", "1", lang["UserVerifyTrue"].ToString(), (Function.IntParse(oldData["usr_Verify"]) == 0) ? false : true, string.Empty));
+                Items.Add(Elements.Radio("sysUserVerify0", "sysUserVerify", "0", lang["UserVerifyFalse"].ToString(), Function.IntParse(oldData["usr_Verify"]) == 0, string.Empty) + "&nbsp;&nbsp;" + Elements.Radio("sysUserVerify1", "sysUserVerify", "1", lang["UserVerifyTrue"].ToString(), Function.IntParse(oldData["usr_Verify"]) != 0, string.Empty));
                 Items.Add(Elements.Button(string.Empty, string.Empty, lang["ButtonSave"].ToString(), "javascript:System.User.Post(" + userID.ToString() + ", this.form.sysUserUID.value, this.form.sysUserPWD.value, this.form.sysUserName.value, System.Get.RadioValue('sysUserVerify'));") + Elements.Button(string.Empty, "reset", lang["ButtonReset"].ToString(), string.Empty));
 
                 string Code = Elements.Caption(lang["InsertUser"].ToString());
