@@ -10,7 +10,7 @@ namespace Eldatra.Sub.Global.Control {
 	public static class Elements {
 
 		/// <summary>
-		/// Hanlde.NewPage
+		/// Handle.NewPage
 		/// </summary>
 		/// <param name="body">body</param>
 		/// <returns>body</returns>

@@ -42,7 +42,7 @@ namespace Eldatra.Sub.Global.Control
         /// <param name="arrLink">子级连接数组</param>
         /// <param name="errmsg">错误信息</param>
         /// <returns></returns>
-        public static string MenuItem(string name, string link, System.Collections.ArrayList arrName, ArrayList arrLink, string errmsg)
+        public static string MenuItem(string name, string link, ArrayList arrName, ArrayList arrLink, string errmsg)
         {
             string htmlStr = string.Empty;
             if (arrName.Count == arrLink.Count)
