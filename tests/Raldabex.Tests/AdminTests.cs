@@ -1,4 +1,5 @@
 using System.IO.Compression;
+using System.Net;
 using System.Text;
 using Xunit;
 
@@ -112,15 +113,13 @@ public class AdminTests
         {
             Assert.Contains("Powered by Demo", new Browser(site.BaseUrl).Get("/"));
             Assert.Contains("Demo/Layout.xsl", admin.Handle("Class=Theme&Mode=Edit").Content);
-            string code = WebUtility(admin.Handle("Class=Theme&Mode=Edit&File=Demo/Layout.xsl").Content.Split("<textarea")[1].Split('>', 2)[1].Split("</textarea>")[0]);
+            string code = WebUtility.HtmlDecode(admin.Handle("Class=Theme&Mode=Edit&File=Demo/Layout.xsl").Content.Split("<textarea")[1].Split('>', 2)[1].Split("</textarea>")[0]);
             Assert.Contains("alert(\"已保存。\")", admin.Post("/Manage/Handle.aspx?Class=Theme&Mode=Edit&Job=Post", ("sysFilePath", "Demo%2fLayout.xsl"),
                 ("sysFileCode", code.Replace("Powered by Demo", "Powered by Edited"))));
             Assert.Contains("Powered by Edited", new Browser(site.BaseUrl).Get("/"));
         }
         finally { admin.Handle("Class=Theme&Mode=Set&Job=Post", ("sysSettingTheme", "Mono.Plus")); }
     }
-
-    private static string WebUtility(string html) => System.Net.WebUtility.HtmlDecode(html);
 
     [Fact]
     public void SentTrackbacksAreListedAndDeleted()
