@@ -140,7 +140,6 @@ namespace Eldatra.Sub.Manage.Handle {
 			if (Function.GET("Job") == "Post") {
 				try {
 					// File Path
-					filePath = filePath.Replace("..\\", string.Empty).Replace("../", string.Empty);
 					string sysFileCode = Function.POST("sysFileCode");
 					string sysFilePath = Function.POST("sysFilePath");
 					sysFilePath = sysFilePath.Replace("..\\", string.Empty).Replace("../", string.Empty);

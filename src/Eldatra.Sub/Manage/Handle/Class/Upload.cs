@@ -50,7 +50,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
                                     Directory.CreateDirectory(HttpContext.Current.Server.MapPath(appPath));
                                 }
                                 string fileName = Function.GetBaseName(files[i].FileName);
-                                string newFileName = DateTime.Now.Ticks + "_" + Function.GetBaseName(files[i].FileName);
+                                string newFileName = DateTime.Now.Ticks + "_" + fileName;
                                 string fileExt = Path.GetExtension(newFileName);
                                 if (CheckIsImage(fileExt))
                                 {
@@ -67,7 +67,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
                                         param = param + "window.parent.document.getElementById(\"" + ScriptString(stateID) + "\").innerHTML+=\"<a href=\\\"" + HtmlScriptString(filepath) + "\\\" target=\\\"_blank\\\">" + HtmlScriptString(fileName) + "</a><br/>\";";
                                         html = html + Elements.Script(param);
                                     }
-                                    db.ExecuteNonQuery("INSERT INTO [" + Core.T_Photo + "] ([pht_AlbumID], [pht_Name], [pht_Path], [pht_Publish], [pht_Verify]) VALUES (" + albumID + ", \'" + Function.SQLiteEncode(fileName) + "\', \'" + Function.SQLiteEncode(filepath) + "\', \'" + Function.GetNow() + "\', " + Function.IntParse(Core.GetSetting(db)["PlusPhotoAutoVerify"]) + ")");
+                                    db.ExecuteNonQuery("INSERT INTO [" + Core.T_Photo + "] ([pht_AlbumID], [pht_Name], [pht_Path], [pht_Publish], [pht_Verify]) VALUES (" + albumID + ", \'" + Function.SQLiteEncode(fileName) + "\', \'" + Function.SQLiteEncode(filepath) + "\', \'" + Function.GetNow() + "\', " + Function.IntParse(setting["PlusPhotoAutoVerify"]) + ")");
                                     html = html + Elements.Script("alert(\"" + ScriptString(string.Format(lang["SuccessFilesUpload"].ToString(), fileName)) + "\");");
                                 }
                                 else
@@ -113,7 +113,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
                                 Directory.CreateDirectory(HttpContext.Current.Server.MapPath(appPath));
                             }
                             string fileName = Function.GetBaseName(files[i].FileName);
-                            string newFileName = DateTime.Now.Ticks + "_" + Function.GetBaseName(files[i].FileName);
+                            string newFileName = DateTime.Now.Ticks + "_" + fileName;
                             string fileExt = Path.GetExtension(newFileName);
                             if (CheckFileExt(fileExt, setting))
                             {
@@ -131,7 +131,7 @@ namespace Eldatra.Sub.Manage.Handle.Class
 
                                 if (CheckIsImage(fileExt) && wmSeat > 0)
                                 {
-                                    Function.CreateCopyRightImage(filepath + ".tmp", filepath, "Common/Image/watermark.png", Function.IntParse(setting["WMSeat"]), true);
+                                    Function.CreateCopyRightImage(filepath + ".tmp", filepath, "Common/Image/watermark.png", wmSeat, true);
                                 }
 
                                 if (stateID != string.Empty)
